@@ -1,0 +1,123 @@
+using ZALRELIN.Device;
+using System.IO;
+using ZALRELIN.Android;
+using ZALRELIN.Conversion;
+using ZALRELIN.Device;
+using ZALRELIN.Device.Android.Broken.Recovery;
+
+namespace ZALRELIN.Device.Android.Broken
+{
+	/// <summary>
+	/// This holds the photo folders of one PhotoManager. Path lookups ignore case.
+	/// </summary>
+	class PhotoFolderList : DataItemList<PhotoFolder, IPhotoFolder>, IPhotoFolderList
+	{
+		#region construct
+		internal PhotoFolderList(PhotoManager owner)
+		{
+			this.owner = owner;
+		}
+		#endregion
+		#region IPhotoFolderList Members
+
+		/// <summary>
+		/// Adding a path that is already listed returns the existing folder, so no duplicate is
+		/// created.
+		/// </summary>
+		public IPhotoFolder Add(string path, MediaFolderCategory category)
+		{
+			PhotoFolder folder = Find(path);
+			if (folder == null)
+			{
+				folder = new PhotoFolder(this.owner,path, category, MediaAttributes.ReadOnly | MediaAttributes.Folder | MediaAttributes.Takeable | MediaAttributes.Trial);
+				Add(folder);
+				base.AcceptChanges();
+			}
+			return folder;
+		}
+
+		/// <summary>
+		/// Camera文件夹
+		/// </summary>
+		public PhotoFolder CameraFolder
+		{
+			get
+			{
+				// The "as" cast assumes every entry is a PhotoFolder. Any other entry would give a
+				// NullReferenceException.
+				foreach (IPhotoFolder folder in this)
+				{
+                    PhotoFolder res = folder as PhotoFolder;
+					if (res.Category == MediaFolderCategory.Camera)
+						return res;
+				}
+				return null;
+			}
+		}
+
+        /// <summary>
+        /// This is created lazily on first access, placed at the device's scan save path, and added
+        /// to the list. Later calls return the same instance.
+        /// </summary>
+        public PhotoFolder RecoveryFolder
+        {
+            get
+            {
+                if (this.recoveryFolder == null)
+                {
+                    this.recoveryFolder = new PhotoFolder(this.owner, this.owner.Device.ScanSavePath, MediaFolderCategory.Backup, MediaAttributes.None);
+                    this.ListAdd(this.recoveryFolder);
+                    this.recoveryFolder.AcceptChanges();
+                }
+                return this.recoveryFolder;
+            }
+        }
+		IPhotoFolder IPhotoFolderList.CameraFolder
+		{
+			get 
+			{ 
+				return this.CameraFolder as IPhotoFolder;
+			}
+		}
+
+		/// <summary>
+		/// Library文件夹
+		/// </summary>
+		public PhotoFolder LibraryFolder
+		{
+			get
+			{
+				foreach (IPhotoFolder folder in this)
+				{
+                    PhotoFolder res = folder as PhotoFolder;
+					if (res.Category == MediaFolderCategory.Library)
+						return res;
+				}
+				return null;
+			}
+		}
+
+		public PhotoFolder Find(string path)
+		{
+			foreach (IPhotoFolder folder in this)
+			{
+                PhotoFolder res = folder as PhotoFolder;
+                if (string.Compare(res.Path, path, true) == 0)
+					return res;
+			}
+			return null;
+		}
+
+		IPhotoFolder IPhotoFolderList.Find(string path)
+		{
+			IPhotoFolder folder = Find(path) as IPhotoFolder;
+			return folder;
+		}
+		#endregion
+		#region private members
+		private PhotoManager owner;
+        private PhotoFolder recoveryFolder;
+		#endregion
+
+	}
+}
