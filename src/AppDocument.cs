@@ -1,5 +1,6 @@
 using System;
 using ZALRELIN.Device.Base;
+using ZALRELIN.Device.Android.Broken.Recovery;
 using IO = System.IO;
 
 namespace ZALRELIN.Device.Android.Broken

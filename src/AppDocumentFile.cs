@@ -9,7 +9,7 @@ namespace ZALRELIN.Device.Android.Broken
     /// A recovered file from the device. It also tracks where its fetched copy is stored on the
     /// computer and the state of that download.
     /// </summary>
-    internal class AppDocumentFile : DataItem<BaseAppDocumentFileRecord>, IAppDocumentFile
+    internal class AppDocumentFile : DataItem<BaseAppDocumentFileRecord>, IAppDocumentFile, IScanMedia
     {
         AppDocumentItem owner;
         /// <summary>
@@ -72,10 +72,9 @@ namespace ZALRELIN.Device.Android.Broken
 			// no timeout of its own.
 			while (DownloadLocalType != DownloadStateType.Failed)
 			{
-				// The existence check and the open use Path, the device path, not LocalPath.
-				if(DownloadLocalType == DownloadStateType.Success && IO.File.Exists(Path))
+				if(DownloadLocalType == DownloadStateType.Success && IO.File.Exists(LocalPath))
 				{
-                    return IO.File.OpenRead(Path);
+                    return IO.File.OpenRead(LocalPath);
 				}
 				this.Owner.Owner.Device.FetchManager.AddPriorityFetchFile(this);
                 System.Threading.Thread.Sleep(500);

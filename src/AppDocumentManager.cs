@@ -1,5 +1,4 @@
 using ZALRELIN.Device.Base;
-using ZALRELIN.Device.Utilities;
 using IO = System.IO;
 using ZALRELIN.Device.Android.Broken.Recovery;
 

@@ -1,9 +1,7 @@
 using System;
 using ZALRELIN.Device.Connection;
 using ZALRELIN.Device;
-using ZALRELIN.Device.Android.Broken.Native;
 using ZALRELIN.Device.Base;
-using ZALRELIN.Device.Utilities;
 using ZALRELIN.Device.Android.Broken.Interop;
 
 namespace ZALRELIN.Device.Android.Broken

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using ZALRELIN.Device.Utilities;
 using System.Runtime.InteropServices;
-using ZALRELIN.Device.Android.Broken.Native;
 using ZALRELIN.Device.Android.Broken.Interop;
 
 namespace ZALRELIN.Device.Android.Broken

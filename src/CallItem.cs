@@ -1,7 +1,6 @@
 using System;
 using ZALRELIN.Common;
 using ZALRELIN.Device;
-using ZALRELIN.Device.Adb;
 using ZALRELIN.Device.Base;
 
 namespace ZALRELIN.Device.Android.Broken

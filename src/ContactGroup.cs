@@ -1,8 +1,6 @@
 using System;
 
 using System.Collections.Generic;
-using ZALRELIN.Device.Base;
-using ZALRELIN.Utils;
 
 namespace ZALRELIN.Device.Android.Broken
 {

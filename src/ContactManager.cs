@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using ZALRELIN.Common;
 using ZALRELIN.Device;
-using ZALRELIN.Device.Android.Broken.Contacts;
 using ZALRELIN.Device.Android.Broken.Interop;
 using ZALRELIN.Device.Android.Broken.Recovery;
 using ZALRELIN.Device.Base.Contacts;

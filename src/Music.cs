@@ -4,7 +4,6 @@ using System.Threading;
 using System.Drawing;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Base;
-using ZALRELIN.Device.Utility;
 using ZALRELIN.Device.Android.Broken.Recovery;
 
 namespace ZALRELIN.Device.Android.Broken

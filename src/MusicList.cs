@@ -1,8 +1,6 @@
 using System.IO;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Base;
-using ZALRELIN.Device.Base.Multimedia;
-using ZALRELIN.Conversion;
 using ZALRELIN.Device.Android.Broken.Recovery;
 using System.Drawing;
 

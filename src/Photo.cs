@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using ZALRELIN.Data;
 using ZALRELIN.Device;
 using System.Security.Cryptography;
 using System.Drawing;

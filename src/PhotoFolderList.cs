@@ -1,7 +1,5 @@
 using ZALRELIN.Device;
 using System.IO;
-using ZALRELIN.Android;
-using ZALRELIN.Conversion;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Android.Broken.Recovery;
 

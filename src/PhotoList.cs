@@ -1,5 +1,4 @@
 using System;
-using ZALRELIN.Data;
 using ZALRELIN.Device;
 using System.IO;
 
@@ -40,7 +39,7 @@ namespace ZALRELIN.Device.Android.Broken
         /// </summary>
         public ZALRELIN.Device.Android.Broken.Recovery.IScanMedia Add(ZALRELIN.Device.Android.Broken.Recovery.ScanMedia media)
         {
-            Photo res = new Photo(folder, PhotoType.PhotoRoll);
+            Photo res = new Photo(folder, PhotoType.Camera);
             res.Id = media.Id;
             res.FileName = media.FileName;
             res.Path = System.IO.Path.Combine(folder.PhotoManager.Device.ScanSavePath, System.IO.Path.GetFileNameWithoutExtension(media.Id));

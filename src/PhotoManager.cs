@@ -1,7 +1,6 @@
 using System;
 using System.Security.Cryptography;
 using ZALRELIN.Device;
-using ZALRELIN.Android;
 using ZALRELIN.Device.Android.Broken.Recovery;
 using System.Diagnostics;
 

@@ -1,9 +1,7 @@
 using System;
 using ZALRELIN.Device;
-using ZALRELIN.Conversion;
 using ZALRELIN.Device;
 using System.Drawing.Imaging;
-using ZALRELIN.Data;
 using System.Drawing;
 using System.ComponentModel;
 using ZALRELIN.Device.Android.Broken.Recovery;

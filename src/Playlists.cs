@@ -112,7 +112,7 @@ namespace ZALRELIN.Device.Android.Broken
 		{
 			foreach (IPlaylist playlist in this)
 			{
-				(playlist as Playlist).Save(null, null).WaitDone();
+				(playlist as Playlist).Save(null, null).Start().WaitDone();
 			}
 			return true;
 		}

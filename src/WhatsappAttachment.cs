@@ -6,11 +6,7 @@ using System.Drawing;
 using Common = ZALRELIN.Common;
 using Device = ZALRELIN.Device;
 using Base = ZALRELIN.Device.Base;
-using Windows = ZALRELIN.Device.Windows;
-using Utilities = ZALRELIN.Utilities;
-using Tasks = ZALRELIN.Tasks;
 using ZALRELIN.Common;
-using VirtualFS = ZALRELIN.VirtualFileSystem;
 using ZALRELIN.Device.Android.Broken.Interop;
 
 namespace ZALRELIN.Device.Android.Broken

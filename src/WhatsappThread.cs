@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-using ZALRELIN.Common.Logger;
 using ZALRELIN.Device.Android.Broken.Recovery;
 using ZALRELIN.Device.Android.Broken.Interop;
 using ZALRELIN.Device.Base;
-using ZALRELIN.Tasks;
 using ZALRELIN.Common;
 
 namespace ZALRELIN.Device.Android.Broken {

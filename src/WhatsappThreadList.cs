@@ -29,7 +29,7 @@ namespace ZALRELIN.Device.Android.Broken {
                 ret = true;
             }
             if (ret) {
-                GetScanDBTask scanner = this.owner.Device.GetScanDBTask(DBScanType.WhatsApp);
+                AsyncTask scanner = this.owner.Device.GetScanDBTask(DBScanType.WhatsApp);
                 ret = task.ExecuteTask(scanner);
                 if (ret) {
                     try {

@@ -175,7 +175,26 @@ namespace ZALRELIN.Device.Android.Broken.Interop
         ScanFile_Photo = 1,
         ScanFile_Video = 2,
         ScanFile_Audio = 4,
-        ScanFile_Document = 8
+        ScanFile_Document = 8,
+        All = ScanFile_Photo | ScanFile_Video | ScanFile_Audio | ScanFile_Document
+    }
+
+    /// <summary>
+    /// Carried by Callback_FileInfo: data2 points to one found file, data1 is the struct's size.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    struct WSAR_ScanFileInfo
+    {
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+        public string fileId;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+        public string fileName;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 512)]
+        public string filePath;
+        public Int64 fileSize;
+        public UInt32 fileType;
+        public int isDeleted;
+        public int fileValid;
     }
 
     static class WsSdCardRecover
@@ -299,5 +318,23 @@ namespace ZALRELIN.Device.Android.Broken.Interop
 
         [DllImport("WsAndroidRecoveryRescue.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern int WSARW_GetLastModifiedFile(String serial, string path, string extFile, IntPtr buf, int bufLen);
+    }
+
+    static class WSAndroidDBRecovery
+    {
+        [DllImport("WSAndroidDBRecovery.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern int WSDBRecoveryInitLog(string logFolder);
+
+        [DllImport("WSAndroidDBRecovery.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern int WSDBRecoveryInit(string configDBPath);
+
+        [DllImport("WSAndroidDBRecovery.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern int StopScan();
+
+        [DllImport("WSAndroidDBRecovery.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern int UnInit();
+
+        [DllImport("WSAndroidDBRecovery.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern int WSDBNormalScan(string srcPath, string savePath, DBScanType scanType, ScanProgressCallback callback);
     }
 }

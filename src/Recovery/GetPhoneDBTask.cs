@@ -7,12 +7,7 @@ using System.Linq;
 using ZALRELIN.Device.Android.Broken.Interop;
 using Device = ZALRELIN.Device;
 using Base = ZALRELIN.Device.Base;
-using Windows = ZALRELIN.Device.Windows;
-using Utilities = ZALRELIN.Utilities;
-using ZALRELIN.Tasks;
 using ZALRELIN.Common;
-using VirtualFS = ZALRELIN.VirtualFileSystem;
-using ZALRELIN.Instance.Broken;
 
 namespace ZALRELIN.Device.Android.Broken.Recovery
 {
