@@ -1,0 +1,138 @@
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using Xunit;
+using ZALRELIN.Device;
+
+namespace ZALRELIN.Device.Android.Broken.Tests
+{
+    public class ScanTests
+    {
+        static byte[] Jpeg(int width, int height)
+        {
+            using (Bitmap bitmap = new Bitmap(width, height))
+            using (MemoryStream stream = new MemoryStream())
+            {
+                bitmap.Save(stream, ImageFormat.Jpeg);
+                return stream.ToArray();
+            }
+        }
+
+        /// <summary>A phone with a photo, a song, a video and a document on its SD card, scanned.</summary>
+        static IMobileDevice Scanned(TestPhone phone, List<object> commits)
+        {
+            phone.File("/sdcard/DCIM/Camera/a.jpg", Jpeg(40, 30));
+            phone.File("/sdcard/Music/song.mp3", new byte[] { 0x49, 0x44, 0x33, 1, 2, 3 });
+            phone.File("/sdcard/Movies/clip.mp4", new byte[] { 0, 0, 0, 0x18, 0x66, 0x74, 0x79, 0x70 });
+            phone.File("/sdcard/Documents/report.pdf", new byte[] { 0x25, 0x50, 0x44, 0x46 });
+            IMobileDevice device = phone.Open();
+            DataItemCommitEventHandler commited = delegate(object sender, DataItemCommitEventArgs e) { commits.Add(e.Item); };
+            device.PhotoManager.ContentItemCommited += commited;
+            device.MusicManager.ContentItemCommited += commited;
+            device.VideoManager.ContentItemCommited += commited;
+            device.AppDocumentManager.ContentItemCommited += commited;
+            TestPhone.Run(device.Connection.GetService<IRecoveryManager>().RawScan(RawScanType.Quick, RawScanFileType.Photo | RawScanFileType.Audio | RawScanFileType.Video | RawScanFileType.Document, null, null));
+            return device;
+        }
+
+        static byte[] Get(System.Func<IFileConsumer, IAsyncTask> get, string path, bool expected = true)
+        {
+            Assert.Equal(expected, get(new FileConsumer(path)).Start().WaitDone());
+            return expected ? File.ReadAllBytes(path) : null;
+        }
+
+        [Fact]
+        public void TheSDScanHandsEachFileToTheManagerOfItsKind()
+        {
+            using (TestPhone phone = new TestPhone("recovery"))
+            {
+                List<object> commits = new List<object>();
+                IMobileDevice device = Scanned(phone, commits);
+
+                IPhoto photo = device.PhotoManager.Folders.SelectMany(f => f.Items).Single();
+                IAudio song = device.MusicManager.Musics.Single();
+                IVideo video = device.VideoManager.Folders.SelectMany(f => f.Items).Single();
+                IAppDocumentFile document = device.AppDocumentManager.Apps.SelectMany(a => a.Documents).Single();
+                Assert.Equal(new[] { "a.jpg", "song.mp3", "clip.mp4", "report.pdf" },
+                    new[] { photo.FileName, song.FileName, video.FileName, document.FileName });
+                Assert.Equal(4, commits.Count);
+                Assert.All(new object[] { photo, song, video, document }, item => Assert.Contains(item, commits));
+            }
+        }
+
+        [Fact]
+        public void RecoveredFilesGiveThePhoneFilesBytes()
+        {
+            using (TestPhone phone = new TestPhone("recovery"))
+            {
+                IMobileDevice device = Scanned(phone, new List<object>());
+                string output = Directory.CreateDirectory(phone.Root + "-scan/out").FullName;
+
+                IPhoto photo = device.PhotoManager.Folders.SelectMany(f => f.Items).Single();
+                IAudio song = device.MusicManager.Musics.Single();
+                IVideo video = device.VideoManager.Folders.SelectMany(f => f.Items).Single();
+                IAppDocumentFile document = device.AppDocumentManager.Apps.SelectMany(a => a.Documents).Single();
+                Assert.Equal(File.ReadAllBytes(phone.Root + "/sdcard/DCIM/Camera/a.jpg"), Get(s => photo.Get(s, null, null), output + "/a.jpg"));
+                Assert.Equal(File.ReadAllBytes(phone.Root + "/sdcard/Music/song.mp3"), Get(s => song.Get(s, null, null), output + "/song.mp3"));
+                Assert.Equal(File.ReadAllBytes(phone.Root + "/sdcard/Movies/clip.mp4"), Get(s => video.Get(s, null, null), output + "/clip.mp4"));
+                Assert.Equal(File.ReadAllBytes(phone.Root + "/sdcard/Documents/report.pdf"), Get(s => document.Get(s, null, null), output + "/report.pdf"));
+                using (Stream stream = document.Open(FileStreamAccess.Read, FileOptions.None))
+                    Assert.Equal(4, stream.Length);
+            }
+        }
+
+        [Fact]
+        public void AFileThatCanNotBeFetchedMakesGetFail()
+        {
+            using (TestPhone phone = new TestPhone("recovery"))
+            {
+                IMobileDevice device = Scanned(phone, new List<object>());
+                IAudio song = device.MusicManager.Musics.Single();
+                Get(s => song.Get(s, null, null), phone.Root + "-first.mp3");
+
+                File.Delete(phone.Root + "/sdcard/Music/song.mp3");
+                foreach (string fetched in Directory.GetFiles(phone.ScanFolder))
+                    File.Delete(fetched);
+                Get(s => song.Get(s, null, null), phone.Root + "-second.mp3", false);
+                File.Delete(phone.Root + "-first.mp3");
+            }
+        }
+
+        [Fact]
+        public void APhotoThumbnailIsAJpegOfTheAskedSize()
+        {
+            using (TestPhone phone = new TestPhone("recovery"))
+            {
+                IPhoto photo = Scanned(phone, new List<object>()).PhotoManager.Folders.SelectMany(f => f.Items).Single();
+                string path = phone.ScanFolder + "/thumb.jpg";
+
+                Assert.True(photo.GetThumbnail(new FileConsumer(path), new Size(20, 10), null, null).Start().WaitDone());
+                using (Image thumbnail = Image.FromFile(path))
+                {
+                    Assert.Equal(ImageFormat.Jpeg, thumbnail.RawFormat);
+                    Assert.Equal(new Size(20, 10), thumbnail.Size);
+                }
+            }
+        }
+
+        [Fact]
+        public void APlaylistIsMadeOnceByNameAndSavedWithItsSongs()
+        {
+            using (TestPhone phone = new TestPhone("recovery"))
+            {
+                IMobileDevice device = Scanned(phone, new List<object>());
+                IAudio song = device.MusicManager.Musics.Single();
+
+                IPlaylist playlist = device.MusicManager.Playlists.Add("Road trip");
+                Assert.Same(playlist, device.MusicManager.Playlists.Add("Road trip"));
+                playlist.Items.Add(song.Id);
+
+                TestPhone.Run(device.MusicManager.Playlists.Save(null, null));
+                Assert.Equal(song.Id, playlist.Items.Single().MediaId);
+                Assert.Single(device.MusicManager.Playlists);
+            }
+        }
+    }
+}
