@@ -1,8 +1,6 @@
 // Stand-in for the host program's SDK (not the real SDK): only the members that the device module calls.
-using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using Mono.Data.Sqlite;
 
 namespace ZALRELIN.Device.Base.Contacts
@@ -11,40 +9,15 @@ namespace ZALRELIN.Device.Base.Contacts
     /// Reads an Android contacts2.db (raw_contacts, data, mimetypes, accounts). Raw contacts
     /// marked deleted come back as recovered records.
     /// </summary>
-    public partial class AndroidContactDB : IDisposable
+    public partial class AndroidContactDB : AndroidDB
     {
-        private string path;
-        private bool create;
-
         /// <summary>
         /// With create false the file is only ever opened read-only; with create true a missing
         /// file is created empty when first read.
         /// </summary>
         public AndroidContactDB(string path, bool create)
+            : base(path, null, create)
         {
-            this.path = path;
-            this.create = create;
-        }
-
-        public bool Exists
-        {
-            get { return !string.IsNullOrEmpty(path) && File.Exists(path); }
-        }
-
-        public void Dispose()
-        {
-        }
-
-        private SqliteConnection Open()
-        {
-            string cs = "Data Source=" + path;
-            if (!create)
-            {
-                cs += ";Read Only=True;FailIfMissing=True";
-            }
-            SqliteConnection conn = new SqliteConnection(cs);
-            conn.Open();
-            return conn;
         }
 
         /// <summary>
@@ -53,36 +26,33 @@ namespace ZALRELIN.Device.Base.Contacts
         public List<BaseAccountRecord> GetAccounts()
         {
             List<BaseAccountRecord> list = new List<BaseAccountRecord>();
-            using (SqliteConnection conn = Open())
+            string sql;
+            if (HasTable("accounts"))
             {
-                string sql;
-                if (HasTable(conn, "accounts"))
+                sql = "SELECT account_name, account_type FROM accounts";
+            }
+            else if (Columns("raw_contacts").Contains("account_name"))
+            {
+                sql = "SELECT DISTINCT account_name, account_type FROM raw_contacts";
+            }
+            else
+            {
+                return list;
+            }
+            using (SqliteCommand cmd = new SqliteCommand(sql, Connection))
+            using (SqliteDataReader reader = cmd.ExecuteReader())
+            {
+                while (reader.Read())
                 {
-                    sql = "SELECT account_name, account_type FROM accounts";
-                }
-                else if (Columns(conn, "raw_contacts").Contains("account_name"))
-                {
-                    sql = "SELECT DISTINCT account_name, account_type FROM raw_contacts";
-                }
-                else
-                {
-                    return list;
-                }
-                using (SqliteCommand cmd = new SqliteCommand(sql, conn))
-                using (SqliteDataReader reader = cmd.ExecuteReader())
-                {
-                    while (reader.Read())
+                    string name = Text(reader, 0);
+                    if (string.IsNullOrEmpty(name))
                     {
-                        string name = Text(reader, 0);
-                        if (string.IsNullOrEmpty(name))
-                        {
-                            continue;
-                        }
-                        BaseAccountRecord record = new BaseAccountRecord();
-                        record.name = name;
-                        record.type = Text(reader, 1);
-                        list.Add(record);
+                        continue;
                     }
+                    BaseAccountRecord record = new BaseAccountRecord();
+                    record.name = name;
+                    record.type = Text(reader, 1);
+                    list.Add(record);
                 }
             }
             return list;
@@ -95,59 +65,54 @@ namespace ZALRELIN.Device.Base.Contacts
         {
             List<BaseContactRecord> list = new List<BaseContactRecord>();
             Dictionary<long, BaseContactRecord> byId = new Dictionary<long, BaseContactRecord>();
-            using (SqliteConnection conn = Open())
+            HashSet<string> cols = Columns("raw_contacts");
+            string account;
+            string from;
+            if (cols.Contains("account_id") && HasTable("accounts"))
             {
-                HashSet<string> cols = Columns(conn, "raw_contacts");
-                string account;
-                string from;
-                if (cols.Contains("account_id") && HasTable(conn, "accounts"))
-                {
-                    account = "a.account_name, a.account_type";
-                    from = "raw_contacts r LEFT JOIN accounts a ON a._id = r.account_id";
-                }
-                else
-                {
-                    account = Col(cols, "r.account_name") + ", " + Col(cols, "r.account_type");
-                    from = "raw_contacts r";
-                }
-                string sql = "SELECT r._id, " + Col(cols, "r.contact_id") + ", " + Col(cols, "r.sourceid") + ", "
-                    + Col(cols, "r.version") + ", " + Col(cols, "r.deleted") + ", " + Col(cols, "r.starred") + ", "
-                    + Col(cols, "r.custom_ringtone") + ", " + Col(cols, "r.display_name") + ", " + account
-                    + " FROM " + from + " ORDER BY r._id";
-                using (SqliteCommand cmd = new SqliteCommand(sql, conn))
-                using (SqliteDataReader reader = cmd.ExecuteReader())
-                {
-                    while (reader.Read())
-                    {
-                        BaseContactRecord record = new BaseContactRecord();
-                        record.id = (int)Number(reader, 0);
-                        record.contactid = (int)Number(reader, 1);
-                        long sourceid;
-                        long.TryParse(Text(reader, 2), NumberStyles.Integer, CultureInfo.InvariantCulture, out sourceid);
-                        record.sourceid = sourceid;
-                        record.version = (int)Number(reader, 3);
-                        record.IsRecovered = Number(reader, 4) != 0;
-                        record.starred = Number(reader, 5) != 0;
-                        record.ringtone = Text(reader, 6);
-                        record.name.FullInternal = Text(reader, 7);
-                        record.account_name = Text(reader, 8);
-                        record.account_type = Text(reader, 9);
-                        list.Add(record);
-                        byId[Number(reader, 0)] = record;
-                    }
-                }
-                ReadData(conn, byId);
+                account = "a.account_name, a.account_type";
+                from = "raw_contacts r LEFT JOIN accounts a ON a._id = r.account_id";
             }
+            else
+            {
+                account = Col(cols, "r.account_name") + ", " + Col(cols, "r.account_type");
+                from = "raw_contacts r";
+            }
+            string sql = "SELECT r._id, " + Col(cols, "r.contact_id") + ", " + Col(cols, "r.sourceid") + ", "
+                + Col(cols, "r.version") + ", " + Col(cols, "r.deleted") + ", " + Col(cols, "r.starred") + ", "
+                + Col(cols, "r.custom_ringtone") + ", " + Col(cols, "r.display_name") + ", " + account
+                + " FROM " + from + " ORDER BY r._id";
+            using (SqliteCommand cmd = new SqliteCommand(sql, Connection))
+            using (SqliteDataReader reader = cmd.ExecuteReader())
+            {
+                while (reader.Read())
+                {
+                    BaseContactRecord record = new BaseContactRecord();
+                    record.id = (int)Number(reader, 0);
+                    record.contactid = (int)Number(reader, 1);
+                    record.sourceid = Number(reader, 2);
+                    record.version = (int)Number(reader, 3);
+                    record.IsRecovered = Number(reader, 4) != 0;
+                    record.starred = Number(reader, 5) != 0;
+                    record.ringtone = Text(reader, 6);
+                    record.name.FullInternal = Text(reader, 7);
+                    record.account_name = Text(reader, 8);
+                    record.account_type = Text(reader, 9);
+                    list.Add(record);
+                    byId[Number(reader, 0)] = record;
+                }
+            }
+            ReadData(byId);
             return list;
         }
 
-        private void ReadData(SqliteConnection conn, Dictionary<long, BaseContactRecord> byId)
+        private void ReadData(Dictionary<long, BaseContactRecord> byId)
         {
-            HashSet<string> cols = Columns(conn, "data");
+            HashSet<string> cols = Columns("data");
             string sql = "SELECT d._id, d.raw_contact_id, m.mimetype, " + Col(cols, "d.is_primary")
                 + ", d.data1, d.data2, d.data3, d.data4, d.data5, d.data6, d.data7, d.data8, d.data9, d.data10, "
                 + Col(cols, "d.data15") + " FROM data d JOIN mimetypes m ON m._id = d.mimetype_id ORDER BY d._id";
-            using (SqliteCommand cmd = new SqliteCommand(sql, conn))
+            using (SqliteCommand cmd = new SqliteCommand(sql, Connection))
             using (SqliteDataReader reader = cmd.ExecuteReader())
             {
                 while (reader.Read())
@@ -179,36 +144,28 @@ namespace ZALRELIN.Device.Base.Contacts
                             record.phonetic_family = Text(reader, 12);
                             break;
                         case "vnd.android.cursor.item/phone_v2":
-                            record.numbers.Add(Normal(id, primary, label, data1));
+                            record.numbers.Add(Normal<BaseContactNormalPropertyRecord>(id, primary, label, data1));
                             break;
                         case "vnd.android.cursor.item/email_v2":
-                            record.emails.Add(Normal(id, primary, label, data1));
+                            record.emails.Add(Normal<BaseContactNormalPropertyRecord>(id, primary, label, data1));
                             break;
                         case "vnd.android.cursor.item/website":
-                            record.websites.Add(Normal(id, primary, label, data1));
+                            record.websites.Add(Normal<BaseContactNormalPropertyRecord>(id, primary, label, data1));
                             break;
                         case "vnd.android.cursor.item/contact_event":
-                            record.dates.Add(Normal(id, primary, label, data1));
+                            record.dates.Add(Normal<BaseContactNormalPropertyRecord>(id, primary, label, data1));
                             break;
                         case "vnd.android.cursor.item/sip_address":
-                            record.sips.Add(Normal(id, primary, label, data1));
+                            record.sips.Add(Normal<BaseContactNormalPropertyRecord>(id, primary, label, data1));
                             break;
                         case "vnd.android.cursor.item/im":
-                            BaseContactIMPropertyRecord im = new BaseContactIMPropertyRecord();
-                            im.id = id;
-                            im.primary = primary;
-                            im.name = label;
-                            im.value = data1;
+                            BaseContactIMPropertyRecord im = Normal<BaseContactIMPropertyRecord>(id, primary, label, data1);
                             // data5 is the protocol; -1 (custom) names it in data6.
                             im.serviceprovider = Text(reader, 8) == "-1" ? Text(reader, 9) : Text(reader, 8);
                             record.ims.Add(im);
                             break;
                         case "vnd.android.cursor.item/postal-address_v2":
-                            BaseContactAddressPropertyRecord addr = new BaseContactAddressPropertyRecord();
-                            addr.id = id;
-                            addr.primary = primary;
-                            addr.name = label;
-                            addr.value = data1;
+                            BaseContactAddressPropertyRecord addr = Normal<BaseContactAddressPropertyRecord>(id, primary, label, data1);
                             addr.street = Text(reader, 7);
                             addr.pobox = Text(reader, 8);
                             addr.neighborhood = Text(reader, 9);
@@ -246,7 +203,7 @@ namespace ZALRELIN.Device.Base.Contacts
                             record.groups.Add(group);
                             break;
                         case "vnd.android.cursor.item/photo":
-                            byte[] photo = reader.IsDBNull(14) ? null : reader.GetValue(14) as byte[];
+                            byte[] photo = Blob(reader, 14);
                             if (photo != null && photo.Length > 0)
                             {
                                 record.icondata = photo;
@@ -257,9 +214,9 @@ namespace ZALRELIN.Device.Base.Contacts
             }
         }
 
-        private static BaseContactNormalPropertyRecord Normal(int id, int primary, string name, string value)
+        private static T Normal<T>(int id, int primary, string name, string value) where T : BaseContactNormalPropertyRecord, new()
         {
-            BaseContactNormalPropertyRecord record = new BaseContactNormalPropertyRecord();
+            T record = new T();
             record.id = id;
             record.primary = primary;
             record.name = name;
@@ -286,52 +243,6 @@ namespace ZALRELIN.Device.Base.Contacts
                 return label;
             }
             return type;
-        }
-
-        private static bool HasTable(SqliteConnection conn, string table)
-        {
-            using (SqliteCommand cmd = new SqliteCommand("SELECT count(*) FROM sqlite_master WHERE type = 'table' AND name = @name", conn))
-            {
-                cmd.Parameters.AddWithValue("@name", table);
-                return Convert.ToInt64(cmd.ExecuteScalar()) > 0;
-            }
-        }
-
-        private static HashSet<string> Columns(SqliteConnection conn, string table)
-        {
-            HashSet<string> cols = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-            using (SqliteCommand cmd = new SqliteCommand("PRAGMA table_info(" + table + ")", conn))
-            using (SqliteDataReader reader = cmd.ExecuteReader())
-            {
-                while (reader.Read())
-                {
-                    cols.Add(reader.GetString(1));
-                }
-            }
-            return cols;
-        }
-
-        /// <summary>
-        /// "alias.column" when the table has the column, else NULL.
-        /// </summary>
-        private static string Col(HashSet<string> cols, string column)
-        {
-            return cols.Contains(column.Substring(column.IndexOf('.') + 1)) ? column : "NULL";
-        }
-
-        private static string Text(SqliteDataReader reader, int i)
-        {
-            if (reader.IsDBNull(i))
-            {
-                return null;
-            }
-            object value = reader.GetValue(i);
-            byte[] bytes = value as byte[];
-            if (bytes != null)
-            {
-                return System.Text.Encoding.UTF8.GetString(bytes);
-            }
-            return Convert.ToString(value, CultureInfo.InvariantCulture);
         }
 
         private static long Number(SqliteDataReader reader, int i)

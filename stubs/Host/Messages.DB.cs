@@ -8,135 +8,31 @@ using Mono.Data.Sqlite;
 
 namespace ZALRELIN.Device.Base
 {
-    /// <summary>Small helpers shared by the message readers.</summary>
-    internal static class MessageDBHelper
-    {
-        internal static SqliteConnection Open(string path, bool writable)
-        {
-            SqliteConnection conn = new SqliteConnection("Data Source=" + path + (writable ? string.Empty : ";Read Only=True"));
-            conn.Open();
-            return conn;
-        }
-
-        internal static bool HasTable(SqliteConnection conn, string table)
-        {
-            using (SqliteCommand cmd = new SqliteCommand("SELECT count(*) FROM sqlite_master WHERE type = 'table' AND name = @name", conn))
-            {
-                cmd.Parameters.AddWithValue("@name", table);
-                return Convert.ToInt64(cmd.ExecuteScalar()) > 0;
-            }
-        }
-
-        internal static HashSet<string> Columns(SqliteConnection conn, string table)
-        {
-            HashSet<string> cols = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-            using (SqliteCommand cmd = new SqliteCommand("PRAGMA table_info(\"" + table.Replace("\"", "\"\"") + "\")", conn))
-            using (SqliteDataReader r = cmd.ExecuteReader())
-            {
-                while (r.Read())
-                    cols.Add(r.GetString(1));
-            }
-            return cols;
-        }
-
-        /// <summary>The column if the table has it, otherwise NULL, so older schemas still read.</summary>
-        internal static string Col(HashSet<string> cols, string name)
-        {
-            return cols.Contains(name) ? name : "NULL";
-        }
-
-        internal static string Text(SqliteDataReader r, int i)
-        {
-            if (r.IsDBNull(i))
-                return null;
-            object value = r.GetValue(i);
-            byte[] bytes = value as byte[];
-            return bytes != null ? System.Text.Encoding.UTF8.GetString(bytes) : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
-        }
-
-        internal static long Long(SqliteDataReader r, int i)
-        {
-            if (r.IsDBNull(i))
-                return 0;
-            long value;
-            return long.TryParse(Convert.ToString(r.GetValue(i), System.Globalization.CultureInfo.InvariantCulture), out value) ? value : 0;
-        }
-
-        internal static double Double(SqliteDataReader r, int i)
-        {
-            return r.IsDBNull(i) ? 0 : r.GetDouble(i);
-        }
-
-        internal static byte[] Blob(SqliteDataReader r, int i)
-        {
-            return r.IsDBNull(i) ? null : r.GetValue(i) as byte[];
-        }
-
-        /// <summary>Milliseconds since 1970 (UTC) as local time; 0 is DateTime.MinValue.</summary>
-        internal static DateTime FromMilliseconds(long ms)
-        {
-            if (ms <= 0)
-                return DateTime.MinValue;
-            return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(ms).ToLocalTime();
-        }
-    }
-
     /// <summary>
     /// Reads the call log table of a recovered calllog.db ("calls") or Samsung logs.db ("logs",
     /// whose message rows are left out). Rows with a non-zero "deleted" column come back as recovered.
     /// </summary>
-    public partial class AndroidCalllogDB : IDisposable
+    public partial class AndroidCalllogDB : AndroidDB
     {
-        readonly string path;
-        readonly string table;
-        readonly bool writable;
-        SqliteConnection conn;
-
         public AndroidCalllogDB(string path, string table, bool writable)
+            : base(path, table, writable)
         {
-            this.path = path;
-            this.table = table;
-            this.writable = writable;
-        }
-
-        public bool Exists
-        {
-            get { return File.Exists(path) && MessageDBHelper.HasTable(Connection, table); }
-        }
-
-        SqliteConnection Connection
-        {
-            get
-            {
-                if (conn == null)
-                    conn = MessageDBHelper.Open(path, writable);
-                return conn;
-            }
-        }
-
-        public void Dispose()
-        {
-            if (conn != null)
-            {
-                conn.Dispose();
-                conn = null;
-            }
         }
 
         /// <summary>The calls, newest first.</summary>
         public List<BaseCalllogRecord> GetItems()
         {
-            HashSet<string> cols = MessageDBHelper.Columns(Connection, table);
-            string location = cols.Contains("geocoded_location") ? "geocoded_location" : MessageDBHelper.Col(cols, "location");
-            string read = cols.Contains("is_read") ? "is_read" : MessageDBHelper.Col(cols, "read");
-            string sql = "SELECT _id, " + MessageDBHelper.Col(cols, "number") + ", " + MessageDBHelper.Col(cols, "date") + ", "
-                + MessageDBHelper.Col(cols, "duration") + ", " + MessageDBHelper.Col(cols, "type") + ", " + MessageDBHelper.Col(cols, "name") + ", "
-                + location + ", " + read + ", " + MessageDBHelper.Col(cols, "deleted")
+            HashSet<string> cols = Columns(table);
+            string location = cols.Contains("geocoded_location") ? "geocoded_location" : Col(cols, "location");
+            string read = cols.Contains("is_read") ? "is_read" : Col(cols, "read");
+            string sql = "SELECT _id, " + Col(cols, "number") + ", " + Col(cols, "date") + ", "
+                + Col(cols, "duration") + ", " + Col(cols, "type") + ", " + Col(cols, "name") + ", "
+                + location + ", " + read + ", " + Col(cols, "deleted")
                 + " FROM \"" + table.Replace("\"", "\"\"") + "\"";
             // Samsung's logs table also holds messages: logtype 200 MMS, 300 SMS.
             if (cols.Contains("logtype"))
                 sql += " WHERE logtype NOT IN (200, 300)";
-            sql += " ORDER BY " + MessageDBHelper.Col(cols, "date") + " DESC, _id";
+            sql += " ORDER BY " + Col(cols, "date") + " DESC, _id";
 
             List<BaseCalllogRecord> list = new List<BaseCalllogRecord>();
             using (SqliteCommand cmd = new SqliteCommand(sql, Connection))
@@ -145,16 +41,16 @@ namespace ZALRELIN.Device.Base
                 while (r.Read())
                 {
                     BaseCalllogRecord record = new BaseCalllogRecord();
-                    record.id = (int)MessageDBHelper.Long(r, 0);
-                    record.number = MessageDBHelper.Text(r, 1);
-                    record.time = MessageDBHelper.FromMilliseconds(MessageDBHelper.Long(r, 2));
-                    record.duration = TimeSpan.FromSeconds(MessageDBHelper.Long(r, 3));
-                    record.extcalltype = (int)MessageDBHelper.Long(r, 4);
+                    record.id = (int)Long(r, 0);
+                    record.number = Text(r, 1);
+                    record.time = FromMilliseconds(Long(r, 2));
+                    record.duration = TimeSpan.FromSeconds(Long(r, 3));
+                    record.extcalltype = (int)Long(r, 4);
                     record.calltype = CallTypeOf(record.extcalltype);
-                    record.contactName = MessageDBHelper.Text(r, 5);
-                    record.location = MessageDBHelper.Text(r, 6);
-                    record.read = r.IsDBNull(7) || MessageDBHelper.Long(r, 7) != 0;
-                    record.IsRecovered = MessageDBHelper.Long(r, 8) != 0;
+                    record.contactName = Text(r, 5);
+                    record.location = Text(r, 6);
+                    record.read = r.IsDBNull(7) || Long(r, 7) != 0;
+                    record.IsRecovered = Long(r, 8) != 0;
                     list.Add(record);
                 }
             }
@@ -181,50 +77,22 @@ namespace ZALRELIN.Device.Base
     /// messages for their messages and media. A media file is taken to be on the phone under
     /// /sdcard/WhatsApp/Media/&lt;WhatsApp Images|WhatsApp Video|...&gt;/&lt;media_name&gt;.
     /// </summary>
-    public partial class AndroidWhatsappMsgDB : IDisposable
+    public partial class AndroidWhatsappMsgDB : AndroidDB
     {
         const string MediaRoot = "/sdcard/WhatsApp/Media/";
-        readonly string path;
-        readonly bool writable;
-        SqliteConnection conn;
 
         public AndroidWhatsappMsgDB(string path, bool writable)
+            : base(path, "messages", writable)
         {
-            this.path = path;
-            this.writable = writable;
-        }
-
-        public bool Exists
-        {
-            get { return File.Exists(path) && MessageDBHelper.HasTable(Connection, "messages"); }
-        }
-
-        SqliteConnection Connection
-        {
-            get
-            {
-                if (conn == null)
-                    conn = MessageDBHelper.Open(path, writable);
-                return conn;
-            }
-        }
-
-        public void Dispose()
-        {
-            if (conn != null)
-            {
-                conn.Dispose();
-                conn = null;
-            }
         }
 
         /// <summary>The chats of chat_list, newest first (by their last message).</summary>
         public List<BaseWhatsappMsgThreadRecord> GetThreads()
         {
             List<BaseWhatsappMsgThreadRecord> list = new List<BaseWhatsappMsgThreadRecord>();
-            if (!MessageDBHelper.HasTable(Connection, "chat_list"))
+            if (!HasTable("chat_list"))
                 return list;
-            HashSet<string> cols = MessageDBHelper.Columns(Connection, "chat_list");
+            HashSet<string> cols = Columns("chat_list");
             string lastId = cols.Contains("message_table_id") ? "c.message_table_id" : "NULL";
             string sql = "SELECT c._id, c.key_remote_jid, " + (cols.Contains("subject") ? "c.subject" : "NULL") + ", "
                 + "coalesce(" + lastId + ", (SELECT max(m._id) FROM messages m WHERE m.key_remote_jid = c.key_remote_jid)), "
@@ -237,13 +105,13 @@ namespace ZALRELIN.Device.Base
                 while (r.Read())
                 {
                     BaseWhatsappMsgThreadRecord record = new BaseWhatsappMsgThreadRecord();
-                    record.id = (int)MessageDBHelper.Long(r, 0);
-                    record.contactwhatsappid = MessageDBHelper.Text(r, 1);
+                    record.id = (int)Long(r, 0);
+                    record.contactwhatsappid = Text(r, 1);
                     record.contactuid = NumberOf(record.contactwhatsappid);
-                    record.chatName = MessageDBHelper.Text(r, 2) ?? string.Empty;
-                    record.lastmsgid = (int)MessageDBHelper.Long(r, 3);
-                    record.time = MessageDBHelper.FromMilliseconds(MessageDBHelper.Long(r, 4));
-                    record.IsRecovered = MessageDBHelper.Long(r, 5) != 0;
+                    record.chatName = Text(r, 2) ?? string.Empty;
+                    record.lastmsgid = (int)Long(r, 3);
+                    record.time = FromMilliseconds(Long(r, 4));
+                    record.IsRecovered = Long(r, 5) != 0;
                     list.Add(record);
                 }
             }
@@ -267,7 +135,7 @@ namespace ZALRELIN.Device.Base
                 using (SqliteDataReader r = cmd.ExecuteReader())
                 {
                     while (r.Read())
-                        members.Add(NumberOf(MessageDBHelper.Text(r, 0)));
+                        members.Add(NumberOf(Text(r, 0)));
                 }
             }
             return members.ToArray();
@@ -286,12 +154,12 @@ namespace ZALRELIN.Device.Base
         /// <summary>The messages of a chat, oldest first.</summary>
         public List<BaseWhatsappMessageRecord> GetItems(IWhatsappThread thread)
         {
-            HashSet<string> cols = MessageDBHelper.Columns(Connection, "messages");
-            string sql = "SELECT _id, key_from_me, " + MessageDBHelper.Col(cols, "key_id") + ", " + MessageDBHelper.Col(cols, "status") + ", "
-                + MessageDBHelper.Col(cols, "data") + ", " + MessageDBHelper.Col(cols, "timestamp") + ", " + MessageDBHelper.Col(cols, "media_wa_type") + ", "
-                + MessageDBHelper.Col(cols, "media_caption") + ", " + MessageDBHelper.Col(cols, "remote_resource") + ", "
-                + MessageDBHelper.Col(cols, "deleted")
-                + " FROM messages WHERE key_remote_jid = @jid ORDER BY " + MessageDBHelper.Col(cols, "timestamp") + ", _id";
+            HashSet<string> cols = Columns("messages");
+            string sql = "SELECT _id, key_from_me, " + Col(cols, "key_id") + ", " + Col(cols, "status") + ", "
+                + Col(cols, "data") + ", " + Col(cols, "timestamp") + ", " + Col(cols, "media_wa_type") + ", "
+                + Col(cols, "media_caption") + ", " + Col(cols, "remote_resource") + ", "
+                + Col(cols, "deleted")
+                + " FROM messages WHERE key_remote_jid = @jid ORDER BY " + Col(cols, "timestamp") + ", _id";
             string chatNumber = NumberOf(thread.ChatIdentifier);
             List<BaseWhatsappMessageRecord> list = new List<BaseWhatsappMessageRecord>();
             using (SqliteCommand cmd = new SqliteCommand(sql, Connection))
@@ -302,17 +170,17 @@ namespace ZALRELIN.Device.Base
                     while (r.Read())
                     {
                         BaseWhatsappMessageRecord record = new BaseWhatsappMessageRecord();
-                        record.id = (int)MessageDBHelper.Long(r, 0);
-                        record.fromMe = MessageDBHelper.Long(r, 1) != 0;
-                        record.keyId = MessageDBHelper.Text(r, 2);
-                        record.status = (int)MessageDBHelper.Long(r, 3);
-                        record.time = MessageDBHelper.FromMilliseconds(MessageDBHelper.Long(r, 5));
-                        int waType = (int)MessageDBHelper.Long(r, 6);
+                        record.id = (int)Long(r, 0);
+                        record.fromMe = Long(r, 1) != 0;
+                        record.keyId = Text(r, 2);
+                        record.status = (int)Long(r, 3);
+                        record.time = FromMilliseconds(Long(r, 5));
+                        int waType = (int)Long(r, 6);
                         // Status 6 marks a system notice (group changes, security code changes, ...).
                         record.msgType = record.status == 6 ? MsgType.System : MsgTypeOf(waType);
                         // A media message's text is its caption.
-                        record.text = waType == 0 ? MessageDBHelper.Text(r, 4) : MessageDBHelper.Text(r, 7);
-                        string sender = MessageDBHelper.Text(r, 8);
+                        record.text = waType == 0 ? Text(r, 4) : Text(r, 7);
+                        string sender = Text(r, 8);
                         if (record.fromMe)
                         {
                             record.number = string.Empty;
@@ -325,7 +193,7 @@ namespace ZALRELIN.Device.Base
                         }
                         record.toName = string.Empty;
                         record.read = true;
-                        record.IsRecovered = MessageDBHelper.Long(r, 9) != 0;
+                        record.IsRecovered = Long(r, 9) != 0;
                         list.Add(record);
                     }
                 }
@@ -337,12 +205,12 @@ namespace ZALRELIN.Device.Base
         public List<BaseWhatsappMsgAttachmentRecord> GetAttachments(IWhatsappMsgItem item)
         {
             List<BaseWhatsappMsgAttachmentRecord> list = new List<BaseWhatsappMsgAttachmentRecord>();
-            HashSet<string> cols = MessageDBHelper.Columns(Connection, "messages");
-            string sql = "SELECT _id, " + MessageDBHelper.Col(cols, "media_wa_type") + ", " + MessageDBHelper.Col(cols, "media_mime_type") + ", "
-                + MessageDBHelper.Col(cols, "media_name") + ", " + MessageDBHelper.Col(cols, "media_size") + ", " + MessageDBHelper.Col(cols, "media_duration") + ", "
-                + MessageDBHelper.Col(cols, "media_caption") + ", " + MessageDBHelper.Col(cols, "latitude") + ", " + MessageDBHelper.Col(cols, "longitude") + ", "
-                + MessageDBHelper.Col(cols, "timestamp") + ", " + MessageDBHelper.Col(cols, "data") + ", " + MessageDBHelper.Col(cols, "raw_data") + ", "
-                + MessageDBHelper.Col(cols, "deleted") + ", " + MessageDBHelper.Col(cols, "status")
+            HashSet<string> cols = Columns("messages");
+            string sql = "SELECT _id, " + Col(cols, "media_wa_type") + ", " + Col(cols, "media_mime_type") + ", "
+                + Col(cols, "media_name") + ", " + Col(cols, "media_size") + ", " + Col(cols, "media_duration") + ", "
+                + Col(cols, "media_caption") + ", " + Col(cols, "latitude") + ", " + Col(cols, "longitude") + ", "
+                + Col(cols, "timestamp") + ", " + Col(cols, "data") + ", " + Col(cols, "raw_data") + ", "
+                + Col(cols, "deleted") + ", " + Col(cols, "status")
                 + " FROM messages WHERE _id = @id";
             using (SqliteCommand cmd = new SqliteCommand(sql, Connection))
             {
@@ -351,26 +219,26 @@ namespace ZALRELIN.Device.Base
                 {
                     while (r.Read())
                     {
-                        int waType = (int)MessageDBHelper.Long(r, 1);
-                        if (waType == 0 || MessageDBHelper.Long(r, 13) == 6)
+                        int waType = (int)Long(r, 1);
+                        if (waType == 0 || Long(r, 13) == 6)
                             continue;
                         BaseWhatsappMsgAttachmentRecord record = new BaseWhatsappMsgAttachmentRecord();
-                        record.id = (int)MessageDBHelper.Long(r, 0);
-                        record.mimeType = MessageDBHelper.Text(r, 2) ?? string.Empty;
-                        record.fileName = MessageDBHelper.Text(r, 3) ?? string.Empty;
-                        record.size = MessageDBHelper.Long(r, 4);
-                        record.duration = TimeSpan.FromSeconds(MessageDBHelper.Long(r, 5));
-                        record.caption = MessageDBHelper.Text(r, 6);
-                        record.latitude = MessageDBHelper.Double(r, 7);
-                        record.longitude = MessageDBHelper.Double(r, 8);
-                        record.time = MessageDBHelper.FromMilliseconds(MessageDBHelper.Long(r, 9));
-                        record.IsRecovered = MessageDBHelper.Long(r, 12) != 0;
+                        record.id = (int)Long(r, 0);
+                        record.mimeType = Text(r, 2) ?? string.Empty;
+                        record.fileName = Text(r, 3) ?? string.Empty;
+                        record.size = Long(r, 4);
+                        record.duration = TimeSpan.FromSeconds(Long(r, 5));
+                        record.caption = Text(r, 6);
+                        record.latitude = Double(r, 7);
+                        record.longitude = Double(r, 8);
+                        record.time = FromMilliseconds(Long(r, 9));
+                        record.IsRecovered = Long(r, 12) != 0;
                         if (waType == 4)
                         {
                             // A shared contact: the vCard is the message's data, and there is no file.
                             record.mimeType = "text/x-vcard";
                             record.mediaType = MediaType.ContactsTxt;
-                            record.title = MessageDBHelper.Text(r, 10) ?? record.fileName;
+                            record.title = Text(r, 10) ?? record.fileName;
                         }
                         else
                         {
@@ -380,7 +248,7 @@ namespace ZALRELIN.Device.Base
                             if (folder != null && record.fileName.Length > 0)
                                 record.path = MediaRoot + folder + "/" + record.fileName;
                         }
-                        byte[] thumb = MessageDBHelper.Blob(r, 11);
+                        byte[] thumb = Blob(r, 11);
                         if (thumb != null && thumb.Length > 0)
                             record.previewPath = SavePreview(record.id, thumb);
                         list.Add(record);

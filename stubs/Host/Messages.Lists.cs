@@ -31,19 +31,13 @@ namespace ZALRELIN.Device.Base
     }
 
     /// <summary>
-    /// Threads of one message kind. Load runs OnWayLoad on a task (not started: the caller starts
-    /// it or runs it inside its own task); a list already loaded completes at once.
+    /// What the thread, message and attachment lists share: the sync state, the sync abilities
+    /// their owners give, Remove of an item of the shared interface TE, and enumeration as TE.
     /// </summary>
-    public abstract partial class BaseMsgThreadList<T, TI> : DataItemList<T, TI>, IEnumerable<IMsgThread>
-        where T : class, TI, IMsgThread
+    public abstract partial class BaseMsgList<T, TI, TE> : DataItemList<T, TI>, IEnumerable<TE>
+        where T : class, TI, TE
     {
         protected SyncState syncState = SyncState.NotLoaded;
-        readonly MsgStatItem statItem = new MsgStatItem();
-
-        protected BaseMsgThreadList()
-        {
-            ItemChanged += delegate(object sender, DataItemChangeEventArgs e) { statItem.IsDirtied = true; };
-        }
 
         public SyncState SyncState
         {
@@ -51,10 +45,37 @@ namespace ZALRELIN.Device.Base
             set { syncState = value; }
         }
 
-        public MsgStatItem StatItem { get { return statItem; } }
-
         public abstract MobileSyncMethods SupportSyncMethods { get; }
         public abstract MobileSyncSupports SyncSupports { get; }
+
+        public bool Remove(TE item)
+        {
+            T found = item as T;
+            return found != null && base.Remove(found);
+        }
+
+        IEnumerator<TE> IEnumerable<TE>.GetEnumerator()
+        {
+            foreach (TI item in this)
+                yield return (T)item;
+        }
+    }
+
+    /// <summary>
+    /// Threads of one message kind. Load runs OnWayLoad on a task (not started: the caller starts
+    /// it or runs it inside its own task); a list already loaded completes at once.
+    /// </summary>
+    public abstract partial class BaseMsgThreadList<T, TI> : BaseMsgList<T, TI, IMsgThread>
+        where T : class, TI, IMsgThread
+    {
+        readonly MsgStatItem statItem = new MsgStatItem();
+
+        protected BaseMsgThreadList()
+        {
+            ItemChanged += delegate(object sender, DataItemChangeEventArgs e) { statItem.IsDirtied = true; };
+        }
+
+        public MsgStatItem StatItem { get { return statItem; } }
 
         public IAsyncTask Load(SyncCompletedHandler completed, object userState)
         {
@@ -110,38 +131,15 @@ namespace ZALRELIN.Device.Base
             }
             return null;
         }
-
-        public bool Remove(IMsgThread item)
-        {
-            T thread = item as T;
-            return thread != null && base.Remove(thread);
-        }
-
-        IEnumerator<IMsgThread> IEnumerable<IMsgThread>.GetEnumerator()
-        {
-            foreach (TI item in this)
-                yield return (T)item;
-        }
     }
 
     /// <summary>
     /// Messages of one thread. Load(SyncLoadKind.Cached) runs OnLoad only while the list is not
     /// complete; SyncLoadKind.Device always does.
     /// </summary>
-    public abstract partial class BaseMsgItemList<T, TI> : DataItemList<T, TI>, IEnumerable<IMsgItem>
+    public abstract partial class BaseMsgItemList<T, TI> : BaseMsgList<T, TI, IMsgItem>
         where T : class, TI, IMsgItem
     {
-        SyncState syncState = SyncState.NotLoaded;
-
-        public SyncState SyncState
-        {
-            get { return syncState; }
-            set { syncState = value; }
-        }
-
-        public abstract MobileSyncMethods SupportSyncMethods { get; }
-        public abstract MobileSyncSupports SyncSupports { get; }
-
         public IAsyncTask Load(SyncCompletedHandler completed, object userState)
         {
             return Load(SyncLoadKind.Device, completed, userState);
@@ -165,35 +163,12 @@ namespace ZALRELIN.Device.Base
         }
 
         protected abstract bool OnLoad(AsyncTask task, object userState);
-
-        public bool Remove(IMsgItem item)
-        {
-            T msg = item as T;
-            return msg != null && base.Remove(msg);
-        }
-
-        IEnumerator<IMsgItem> IEnumerable<IMsgItem>.GetEnumerator()
-        {
-            foreach (TI item in this)
-                yield return (T)item;
-        }
     }
 
     /// <summary>Attachments of one message, loaded through OnLoad like the message lists.</summary>
-    public abstract partial class BaseAttachmentList<T, TI> : DataItemList<T, TI>, IEnumerable<IAttachment>
+    public abstract partial class BaseAttachmentList<T, TI> : BaseMsgList<T, TI, IAttachment>
         where T : class, TI, IAttachment
     {
-        SyncState syncState = SyncState.NotLoaded;
-
-        public SyncState SyncState
-        {
-            get { return syncState; }
-            set { syncState = value; }
-        }
-
-        public abstract MobileSyncMethods SupportSyncMethods { get; }
-        public abstract MobileSyncSupports SyncSupports { get; }
-
         public IAsyncTask Load(SyncCompletedHandler completed, object userState)
         {
             return new AsyncTask(delegate(AsyncTask task, object state)
@@ -216,18 +191,6 @@ namespace ZALRELIN.Device.Base
                     return attachment;
             }
             return null;
-        }
-
-        public bool Remove(IAttachment item)
-        {
-            T attachment = item as T;
-            return attachment != null && base.Remove(attachment);
-        }
-
-        IEnumerator<IAttachment> IEnumerable<IAttachment>.GetEnumerator()
-        {
-            foreach (TI item in this)
-                yield return (T)item;
         }
     }
 }

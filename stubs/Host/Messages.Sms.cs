@@ -2,7 +2,6 @@
 // SMS/MMS: thread base class, records and the reader of mmssms.db.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Text;
 using Mono.Data.Sqlite;
 
@@ -141,61 +140,32 @@ namespace ZALRELIN.Device.Base.SMS
     /// Reads a copy of the phone's mmssms.db (threads, canonical_addresses, sms, pdu, part, addr).
     /// Rows with a non-zero "deleted" column, where the table has one, come back as recovered.
     /// </summary>
-    public partial class AndroidSMSDB : IDisposable
+    public partial class AndroidSMSDB : AndroidDB
     {
-        readonly string path;
-        readonly bool writable;
-        SqliteConnection conn;
-
         public AndroidSMSDB(string path, bool writable)
+            : base(path, "threads", writable)
         {
-            this.path = path;
-            this.writable = writable;
-        }
-
-        public bool Exists
-        {
-            get { return File.Exists(path) && MessageDBHelper.HasTable(Connection, "threads"); }
-        }
-
-        SqliteConnection Connection
-        {
-            get
-            {
-                if (conn == null)
-                    conn = MessageDBHelper.Open(path, writable);
-                return conn;
-            }
-        }
-
-        public void Dispose()
-        {
-            if (conn != null)
-            {
-                conn.Dispose();
-                conn = null;
-            }
         }
 
         /// <summary>The threads, newest first, with their numbers from canonical_addresses.</summary>
         public List<BaseSmsThreadRecord> GetThreads()
         {
             Dictionary<long, string> addresses = new Dictionary<long, string>();
-            if (MessageDBHelper.HasTable(Connection, "canonical_addresses"))
+            if (HasTable("canonical_addresses"))
             {
                 using (SqliteCommand cmd = new SqliteCommand("SELECT _id, address FROM canonical_addresses", Connection))
                 using (SqliteDataReader r = cmd.ExecuteReader())
                 {
                     while (r.Read())
-                        addresses[MessageDBHelper.Long(r, 0)] = MessageDBHelper.Text(r, 1);
+                        addresses[Long(r, 0)] = Text(r, 1);
                 }
             }
 
-            HashSet<string> cols = MessageDBHelper.Columns(Connection, "threads");
-            string sql = "SELECT _id, " + MessageDBHelper.Col(cols, "date") + ", " + MessageDBHelper.Col(cols, "message_count") + ", "
-                + MessageDBHelper.Col(cols, "recipient_ids") + ", " + MessageDBHelper.Col(cols, "snippet") + ", "
-                + MessageDBHelper.Col(cols, "read") + ", " + MessageDBHelper.Col(cols, "deleted")
-                + " FROM threads ORDER BY " + MessageDBHelper.Col(cols, "date") + " DESC, _id";
+            HashSet<string> cols = Columns("threads");
+            string sql = "SELECT _id, " + Col(cols, "date") + ", " + Col(cols, "message_count") + ", "
+                + Col(cols, "recipient_ids") + ", " + Col(cols, "snippet") + ", "
+                + Col(cols, "read") + ", " + Col(cols, "deleted")
+                + " FROM threads ORDER BY " + Col(cols, "date") + " DESC, _id";
             List<BaseSmsThreadRecord> list = new List<BaseSmsThreadRecord>();
             using (SqliteCommand cmd = new SqliteCommand(sql, Connection))
             using (SqliteDataReader r = cmd.ExecuteReader())
@@ -203,10 +173,10 @@ namespace ZALRELIN.Device.Base.SMS
                 while (r.Read())
                 {
                     BaseSmsThreadRecord record = new BaseSmsThreadRecord();
-                    record.id = (int)MessageDBHelper.Long(r, 0);
-                    record.time = MessageDBHelper.FromMilliseconds(MessageDBHelper.Long(r, 1));
-                    record.msgcount = (int)MessageDBHelper.Long(r, 2);
-                    string ids = MessageDBHelper.Text(r, 3);
+                    record.id = (int)Long(r, 0);
+                    record.time = FromMilliseconds(Long(r, 1));
+                    record.msgcount = (int)Long(r, 2);
+                    string ids = Text(r, 3);
                     if (ids != null)
                     {
                         foreach (string part in ids.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
@@ -217,9 +187,9 @@ namespace ZALRELIN.Device.Base.SMS
                                 record.numberInfos.Add(address);
                         }
                     }
-                    record.snippet = MessageDBHelper.Text(r, 4);
-                    record.read = r.IsDBNull(5) || MessageDBHelper.Long(r, 5) != 0;
-                    record.IsRecovered = MessageDBHelper.Long(r, 6) != 0;
+                    record.snippet = Text(r, 4);
+                    record.read = r.IsDBNull(5) || Long(r, 5) != 0;
+                    record.IsRecovered = Long(r, 6) != 0;
                     list.Add(record);
                 }
             }
@@ -233,7 +203,7 @@ namespace ZALRELIN.Device.Base.SMS
             int count = 0;
             foreach (string table in new string[] { "sms", "pdu" })
             {
-                if (!MessageDBHelper.HasTable(Connection, table))
+                if (!HasTable(table))
                     continue;
                 using (SqliteCommand cmd = new SqliteCommand("SELECT count(*) FROM " + table + " WHERE thread_id = @id AND read = 0", Connection))
                 {
@@ -248,9 +218,9 @@ namespace ZALRELIN.Device.Base.SMS
         public List<AndroidSmsRecord> GetItems(IMsgThread thread)
         {
             List<AndroidSmsRecord> list = new List<AndroidSmsRecord>();
-            if (MessageDBHelper.HasTable(Connection, "sms"))
+            if (HasTable("sms"))
                 ReadSms(thread.Id, list);
-            if (MessageDBHelper.HasTable(Connection, "pdu"))
+            if (HasTable("pdu"))
                 ReadMms(thread.Id, list);
             list.Sort(delegate(AndroidSmsRecord a, AndroidSmsRecord b)
             {
@@ -262,11 +232,11 @@ namespace ZALRELIN.Device.Base.SMS
 
         void ReadSms(int threadId, List<AndroidSmsRecord> list)
         {
-            HashSet<string> cols = MessageDBHelper.Columns(Connection, "sms");
-            string sql = "SELECT _id, thread_id, " + MessageDBHelper.Col(cols, "address") + ", " + MessageDBHelper.Col(cols, "date") + ", "
-                + MessageDBHelper.Col(cols, "read") + ", " + MessageDBHelper.Col(cols, "status") + ", " + MessageDBHelper.Col(cols, "type") + ", "
-                + MessageDBHelper.Col(cols, "subject") + ", " + MessageDBHelper.Col(cols, "body") + ", " + MessageDBHelper.Col(cols, "locked") + ", "
-                + MessageDBHelper.Col(cols, "deleted") + " FROM sms WHERE thread_id = @id";
+            HashSet<string> cols = Columns("sms");
+            string sql = "SELECT _id, thread_id, " + Col(cols, "address") + ", " + Col(cols, "date") + ", "
+                + Col(cols, "read") + ", " + Col(cols, "status") + ", " + Col(cols, "type") + ", "
+                + Col(cols, "subject") + ", " + Col(cols, "body") + ", " + Col(cols, "locked") + ", "
+                + Col(cols, "deleted") + " FROM sms WHERE thread_id = @id";
             using (SqliteCommand cmd = new SqliteCommand(sql, Connection))
             {
                 cmd.Parameters.AddWithValue("@id", threadId);
@@ -275,18 +245,18 @@ namespace ZALRELIN.Device.Base.SMS
                     while (r.Read())
                     {
                         AndroidSmsRecord record = new AndroidSmsRecord();
-                        record.id = (int)MessageDBHelper.Long(r, 0);
-                        record.thread_id = (int)MessageDBHelper.Long(r, 1);
-                        record.number = MessageDBHelper.Text(r, 2);
-                        record.time = MessageDBHelper.FromMilliseconds(MessageDBHelper.Long(r, 3));
-                        record.read = MessageDBHelper.Long(r, 4) != 0;
-                        int type = (int)MessageDBHelper.Long(r, 6);
+                        record.id = (int)Long(r, 0);
+                        record.thread_id = (int)Long(r, 1);
+                        record.number = Text(r, 2);
+                        record.time = FromMilliseconds(Long(r, 3));
+                        record.read = Long(r, 4) != 0;
+                        int type = (int)Long(r, 6);
                         record.smstype = SmsTypeOf(type);
-                        record.sendstate = SendStateOf(type, r.IsDBNull(5) ? -1 : (int)MessageDBHelper.Long(r, 5));
-                        record.subject = MessageDBHelper.Text(r, 7);
-                        record.body = MessageDBHelper.Text(r, 8);
-                        record.locked = MessageDBHelper.Long(r, 9) != 0;
-                        record.IsRecovered = MessageDBHelper.Long(r, 10) != 0;
+                        record.sendstate = SendStateOf(type, r.IsDBNull(5) ? -1 : (int)Long(r, 5));
+                        record.subject = Text(r, 7);
+                        record.body = Text(r, 8);
+                        record.locked = Long(r, 9) != 0;
+                        record.IsRecovered = Long(r, 10) != 0;
                         list.Add(record);
                     }
                 }
@@ -295,11 +265,11 @@ namespace ZALRELIN.Device.Base.SMS
 
         void ReadMms(int threadId, List<AndroidSmsRecord> list)
         {
-            HashSet<string> cols = MessageDBHelper.Columns(Connection, "pdu");
-            string sql = "SELECT _id, thread_id, " + MessageDBHelper.Col(cols, "date") + ", " + MessageDBHelper.Col(cols, "msg_box") + ", "
-                + MessageDBHelper.Col(cols, "read") + ", " + MessageDBHelper.Col(cols, "m_id") + ", " + MessageDBHelper.Col(cols, "sub") + ", "
-                + MessageDBHelper.Col(cols, "sub_cs") + ", " + MessageDBHelper.Col(cols, "ct_t") + ", " + MessageDBHelper.Col(cols, "m_type") + ", "
-                + MessageDBHelper.Col(cols, "m_size") + ", " + MessageDBHelper.Col(cols, "locked") + ", " + MessageDBHelper.Col(cols, "deleted")
+            HashSet<string> cols = Columns("pdu");
+            string sql = "SELECT _id, thread_id, " + Col(cols, "date") + ", " + Col(cols, "msg_box") + ", "
+                + Col(cols, "read") + ", " + Col(cols, "m_id") + ", " + Col(cols, "sub") + ", "
+                + Col(cols, "sub_cs") + ", " + Col(cols, "ct_t") + ", " + Col(cols, "m_type") + ", "
+                + Col(cols, "m_size") + ", " + Col(cols, "locked") + ", " + Col(cols, "deleted")
                 + " FROM pdu WHERE thread_id = @id";
             List<AndroidSmsRecord> found = new List<AndroidSmsRecord>();
             using (SqliteCommand cmd = new SqliteCommand(sql, Connection))
@@ -311,27 +281,27 @@ namespace ZALRELIN.Device.Base.SMS
                     {
                         AndroidSmsRecord record = new AndroidSmsRecord();
                         AndroidSmsRecord.pdutable pdu = new AndroidSmsRecord.pdutable();
-                        pdu._id = (int)MessageDBHelper.Long(r, 0);
-                        pdu.thread_id = (int)MessageDBHelper.Long(r, 1);
+                        pdu._id = (int)Long(r, 0);
+                        pdu.thread_id = (int)Long(r, 1);
                         // pdu.date is in seconds.
-                        pdu.date = MessageDBHelper.FromMilliseconds(MessageDBHelper.Long(r, 2) * 1000);
-                        pdu.msg_box = (int)MessageDBHelper.Long(r, 3);
-                        pdu.m_id = MessageDBHelper.Text(r, 5);
-                        pdu.sub = MessageDBHelper.Text(r, 6);
-                        pdu.sub_cs = (int)MessageDBHelper.Long(r, 7);
-                        pdu.ct_t = MessageDBHelper.Text(r, 8);
-                        pdu.m_type = (int)MessageDBHelper.Long(r, 9);
-                        pdu.m_size = (int)MessageDBHelper.Long(r, 10);
+                        pdu.date = FromMilliseconds(Long(r, 2) * 1000);
+                        pdu.msg_box = (int)Long(r, 3);
+                        pdu.m_id = Text(r, 5);
+                        pdu.sub = Text(r, 6);
+                        pdu.sub_cs = (int)Long(r, 7);
+                        pdu.ct_t = Text(r, 8);
+                        pdu.m_type = (int)Long(r, 9);
+                        pdu.m_size = (int)Long(r, 10);
                         record.pdu = pdu;
                         record.id = pdu._id;
                         record.thread_id = pdu.thread_id;
                         record.time = pdu.date;
-                        record.read = MessageDBHelper.Long(r, 4) != 0;
+                        record.read = Long(r, 4) != 0;
                         record.subject = pdu.sub;
                         record.smstype = SmsTypeOf(pdu.msg_box);
                         record.sendstate = pdu.msg_box == 4 ? SmsSendState.Queued : SmsSendState.None;
-                        record.locked = MessageDBHelper.Long(r, 11) != 0;
-                        record.IsRecovered = MessageDBHelper.Long(r, 12) != 0;
+                        record.locked = Long(r, 11) != 0;
+                        record.IsRecovered = Long(r, 12) != 0;
                         found.Add(record);
                     }
                 }
@@ -355,7 +325,7 @@ namespace ZALRELIN.Device.Base.SMS
         AndroidSmsRecord.addrtable[] ReadAddrs(int msgId)
         {
             List<AndroidSmsRecord.addrtable> list = new List<AndroidSmsRecord.addrtable>();
-            if (!MessageDBHelper.HasTable(Connection, "addr"))
+            if (!HasTable("addr"))
                 return list.ToArray();
             using (SqliteCommand cmd = new SqliteCommand("SELECT _id, msg_id, address, type FROM addr WHERE msg_id = @id ORDER BY _id", Connection))
             {
@@ -365,10 +335,10 @@ namespace ZALRELIN.Device.Base.SMS
                     while (r.Read())
                     {
                         AndroidSmsRecord.addrtable addr = new AndroidSmsRecord.addrtable();
-                        addr._id = (int)MessageDBHelper.Long(r, 0);
-                        addr.msg_id = (int)MessageDBHelper.Long(r, 1);
-                        addr.address = MessageDBHelper.Text(r, 2);
-                        addr.type = (int)MessageDBHelper.Long(r, 3);
+                        addr._id = (int)Long(r, 0);
+                        addr.msg_id = (int)Long(r, 1);
+                        addr.address = Text(r, 2);
+                        addr.type = (int)Long(r, 3);
                         list.Add(addr);
                     }
                 }
@@ -379,12 +349,12 @@ namespace ZALRELIN.Device.Base.SMS
         AndroidSmsRecord.parttable[] ReadParts(int msgId, bool isdeleted)
         {
             List<AndroidSmsRecord.parttable> list = new List<AndroidSmsRecord.parttable>();
-            if (!MessageDBHelper.HasTable(Connection, "part"))
+            if (!HasTable("part"))
                 return list.ToArray();
-            HashSet<string> cols = MessageDBHelper.Columns(Connection, "part");
-            string sql = "SELECT _id, mid, " + MessageDBHelper.Col(cols, "seq") + ", " + MessageDBHelper.Col(cols, "ct") + ", "
-                + MessageDBHelper.Col(cols, "name") + ", " + MessageDBHelper.Col(cols, "cl") + ", " + MessageDBHelper.Col(cols, "_data") + ", "
-                + MessageDBHelper.Col(cols, "text") + " FROM part WHERE mid = @id ORDER BY " + MessageDBHelper.Col(cols, "seq") + ", _id";
+            HashSet<string> cols = Columns("part");
+            string sql = "SELECT _id, mid, " + Col(cols, "seq") + ", " + Col(cols, "ct") + ", "
+                + Col(cols, "name") + ", " + Col(cols, "cl") + ", " + Col(cols, "_data") + ", "
+                + Col(cols, "text") + " FROM part WHERE mid = @id ORDER BY " + Col(cols, "seq") + ", _id";
             using (SqliteCommand cmd = new SqliteCommand(sql, Connection))
             {
                 cmd.Parameters.AddWithValue("@id", msgId);
@@ -393,14 +363,14 @@ namespace ZALRELIN.Device.Base.SMS
                     while (r.Read())
                     {
                         AndroidSmsRecord.parttable part = new AndroidSmsRecord.parttable();
-                        part._id = (int)MessageDBHelper.Long(r, 0);
-                        part.mid = (int)MessageDBHelper.Long(r, 1);
-                        part.seq = (int)MessageDBHelper.Long(r, 2);
-                        part.ct = MessageDBHelper.Text(r, 3);
-                        part.name = MessageDBHelper.Text(r, 4);
-                        part.cl = MessageDBHelper.Text(r, 5);
-                        part._data = MessageDBHelper.Text(r, 6);
-                        part.text = MessageDBHelper.Text(r, 7);
+                        part._id = (int)Long(r, 0);
+                        part.mid = (int)Long(r, 1);
+                        part.seq = (int)Long(r, 2);
+                        part.ct = Text(r, 3);
+                        part.name = Text(r, 4);
+                        part.cl = Text(r, 5);
+                        part._data = Text(r, 6);
+                        part.text = Text(r, 7);
                         part.isdeleted = isdeleted;
                         list.Add(part);
                     }
