@@ -491,14 +491,14 @@ namespace ZALRELIN.Device.Android.Broken
         }
 
         /// <summary>
-        /// Call logs share the Contact folder with contacts2.db. ScanLogsDBPath is the fallback
-        /// that CallItemList uses when this file is absent.
+        /// The call log scan's calllog.db, beside the logs.db of ScanLogsDBPath, the fallback that
+        /// CallItemList uses when this file is absent.
         /// </summary>
         internal string ScanCallsDBPath
         {
             get 
             {
-                return Path.Combine(Path.Combine(ScanResultDBPath, "Contact"), "calllog.db");
+                return Path.Combine(Path.Combine(ScanResultDBPath, "CallLog"), "calllog.db");
             }
         }
 

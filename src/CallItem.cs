@@ -13,8 +13,7 @@ namespace ZALRELIN.Device.Android.Broken
         public class CallRecord : BaseCalllogRecord
         {
             /// <summary>
-            /// Copies identity and call fields only, so location, extcalltype and read keep their
-            /// defaults. This matters for Equal, which compares location and extcalltype.
+            /// Copies the fields that Equal compares, among them location and extcalltype.
             /// </summary>
             public void FromNode(BaseCalllogRecord node)
             {
@@ -26,6 +25,8 @@ namespace ZALRELIN.Device.Android.Broken
                 duration = node.duration;
                 calltype = node.calltype;
                 contactid = node.contactid;
+                location = node.location;
+                extcalltype = node.extcalltype;
             }
         }
 

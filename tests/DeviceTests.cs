@@ -27,5 +27,28 @@ namespace ZALRELIN.Device.Android.Broken.Tests
                 }
             }
         }
+
+        [Fact]
+        public void WithoutASavedScanPathTheChosenOneIsSavedToScanSDCardPathInfo()
+        {
+            using (TestPhone phone = new TestPhone("recovery"))
+            {
+                string pathInfo = Path.Combine(ZALRELIN.Configuration.BaseConfig.MyAppDataPath, "ScanSDCardPathInfo");
+                File.Delete(pathInfo);
+
+                TestPhone.Run(phone.Open().StorageInfos.Load(null, null));
+                string chosen = File.ReadAllText(pathInfo);
+                try
+                {
+                    Assert.Equal("ScanSDCard", Path.GetFileName(chosen));
+                    Assert.True(Directory.Exists(chosen));
+                }
+                finally
+                {
+                    if (Directory.GetFileSystemEntries(chosen).Length == 0)
+                        Directory.Delete(chosen);
+                }
+            }
+        }
     }
 }
