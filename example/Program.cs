@@ -48,7 +48,7 @@ static class Program
         Console.WriteLine("  saved " + Path.Combine(Path.Combine(BaseConfig.MyAppDataPath, "FlashRootPackage"), "AndroidDeviceInfo.xml"));
 
         // 3. Register the phone's USB device, as the host does, and find it in recovery mode.
-        USBDeviceConnection usb = new USBDeviceConnection(new USBDeviceBaseInfo(picked.DevicePSN, picked.Manufacturer, picked.Model));
+        USBDeviceConnection usb = new USBDeviceConnection(new USBDeviceBaseInfo(picked.DevicePSN));
         DeviceManager.Devices.Add(BrokenDeviceManager.MakeBrokenDevice(usb));
         IAsyncTask check = Run(BrokenDeviceManager.CheckRecoveryModeDeviceTask(null, null));
         IMobileDevice device = (IMobileDevice)check.Result;

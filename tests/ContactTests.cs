@@ -120,7 +120,7 @@ namespace ZALRELIN.Device.Android.Broken.Tests
             {
                 phone.Database(Contacts2, Schema + "INSERT INTO raw_contacts VALUES (1, 1, 0, 'Lisa Wong');");
                 IMobileDevice other = BrokenDeviceManager.MakeBrokenDevice(
-                    new USBDeviceConnection(new USBDeviceBaseInfo("OTHER0001", "samsung", TestPhone.Model)));
+                    new USBDeviceConnection(new USBDeviceBaseInfo("OTHER0001")));
 
                 Assert.False(other.ContactManager.Load(null, null).Start().WaitDone());
                 Assert.Empty(other.ContactManager.Contacts);

@@ -91,7 +91,7 @@ namespace ZALRELIN.Device.Android.Broken.Tests
             using (new TestPhone("recovery"))
             {
                 IMobileDevice other = BrokenDeviceManager.MakeBrokenDevice(new ZALRELIN.Device.Connection.USBDeviceConnection(
-                    new USBDeviceBaseInfo("OTHER001", "samsung", TestPhone.Model)));
+                    new USBDeviceBaseInfo("OTHER001")));
                 DeviceManager.Devices.Add(other);
                 try
                 {

@@ -61,7 +61,7 @@ namespace ZALRELIN.Device.Android.Broken.Tests
         /// <summary>The host's part: the phone's USB connection, made into a broken device.</summary>
         public IMobileDevice Open()
         {
-            return BrokenDeviceManager.MakeBrokenDevice(new USBDeviceConnection(new USBDeviceBaseInfo(Serial, "samsung", Model)));
+            return BrokenDeviceManager.MakeBrokenDevice(new USBDeviceConnection(new USBDeviceBaseInfo(Serial)));
         }
 
         public static T Run<T>(T task) where T : IAsyncTask

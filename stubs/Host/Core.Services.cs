@@ -11,21 +11,17 @@ using ZALRELIN.Device;
 
 namespace ZALRELIN.Device
 {
-    /// <summary>The USB identity of a device: its serial and its build's maker and model.</summary>
+    /// <summary>The USB identity of an Android device: its serial.</summary>
     public partial class USBDeviceBaseInfo : IUSBDeviceBaseInfo
     {
-        public USBDeviceBaseInfo(string serialNumber, string manufacturer, string model)
+        public USBDeviceBaseInfo(string serialNumber)
         {
             DeviceNode = new USBDeviceNode(serialNumber);
-            Manufacturer = manufacturer;
-            Model = model;
         }
 
         public USBDeviceNode DeviceNode { get; private set; }
         public MobilePlatformID OSPlatform { get { return MobilePlatformID.Android; } }
         public string PSN { get { return DeviceNode.SerialNumber; } }
-        public string Manufacturer { get; private set; }
-        public string Model { get; private set; }
     }
 }
 

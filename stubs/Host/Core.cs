@@ -47,7 +47,6 @@ namespace ZALRELIN.Device
     {
         IAsyncTask Start();
         bool WaitDone();
-        bool IsCompleted { get; }
         bool IsSuccessCompleted { get; }
         object Result { get; }
     }
@@ -182,7 +181,6 @@ namespace ZALRELIN.Device
         }
 
         public object Result { get; set; }
-        public bool IsCompleted { get { return isCompleted; } }
         public bool IsSuccessCompleted { get { return isCompleted && isSuccess; } }
     }
 
@@ -644,8 +642,6 @@ namespace ZALRELIN.Device
     public partial interface IDeviceInfo
     {
         string SerialNumber { get; }
-        string Manufacturer { get; }
-        string Model { get; }
         Size ScreenSize { get; }
     }
 
@@ -655,13 +651,9 @@ namespace ZALRELIN.Device
         public DeviceInfo(IDeviceBaseInfo baseInfo)
         {
             SerialNumber = baseInfo.PSN;
-            Manufacturer = baseInfo.Manufacturer;
-            Model = baseInfo.Model;
         }
 
         public string SerialNumber { get; private set; }
-        public string Manufacturer { get; private set; }
-        public string Model { get; private set; }
         public Size ScreenSize { get { return Size.Empty; } }
     }
 
@@ -669,8 +661,6 @@ namespace ZALRELIN.Device
     {
         MobilePlatformID OSPlatform { get; }
         string PSN { get; }
-        string Manufacturer { get; }
-        string Model { get; }
     }
 
     public partial interface IUSBDeviceBaseInfo : IDeviceBaseInfo
