@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Linq;
 using ZALRELIN.Common;
 
 namespace ZALRELIN.Device.Android.Broken
@@ -72,30 +72,8 @@ namespace ZALRELIN.Device.Android.Broken
 
         private static bool SameValues(IContactNormalPropertyList a, IContactNormalPropertyList b)
         {
-            List<string> left = new List<string>();
-            foreach (IContactNormalProperty p in a)
-            {
-                left.Add(p.Value);
-            }
-            List<string> right = new List<string>();
-            foreach (IContactNormalProperty p in b)
-            {
-                right.Add(p.Value);
-            }
-            left.Sort(StringComparer.Ordinal);
-            right.Sort(StringComparer.Ordinal);
-            if (left.Count != right.Count)
-            {
-                return false;
-            }
-            for (int i = 0; i < left.Count; i++)
-            {
-                if (left[i] != right[i])
-                {
-                    return false;
-                }
-            }
-            return true;
+            return a.Select(p => p.Value).OrderBy(v => v, StringComparer.Ordinal)
+                .SequenceEqual(b.Select(p => p.Value).OrderBy(v => v, StringComparer.Ordinal));
         }
     }
 }
