@@ -47,11 +47,6 @@ namespace ZALRELIN.Device.Connection
             return DeviceConnectPrepareStatus.Required;
         }
 
-        public bool WaitReady(IAsyncTaskExecution task, WaitReadyState expectState, IntPtr wndOwner, ConnectionOptions options)
-        {
-            return DoWaitReady(task, expectState, wndOwner, options);
-        }
-
         protected virtual bool DoWaitReady(IAsyncTaskExecution task, WaitReadyState expectState, IntPtr wndOwner, ConnectionOptions options)
         {
             return Status == DeviceConnectionStatus.Connected;
@@ -262,7 +257,6 @@ namespace ZALRELIN.Device
 {
     public partial interface IFileProvider
     {
-        Stream OpenRead();
     }
 
     public partial interface IFileConsumer
@@ -280,16 +274,11 @@ namespace ZALRELIN.Device
             this.path = path;
         }
 
-        public Stream OpenRead()
-        {
-            return File.OpenRead(path);
-        }
-
         public AsyncTask CopyToAsync(IFileConsumer storage, int bufferSize, SyncCompletedHandler completed, object userState)
         {
             return new AsyncTask(delegate(AsyncTask task, object state)
             {
-                using (Stream source = OpenRead())
+                using (Stream source = File.OpenRead(path))
                 using (Stream target = storage.Create(FileOptions.SequentialScan))
                     source.CopyTo(target, bufferSize);
                 return true;
