@@ -110,6 +110,16 @@ static class Program
         return "[" + string.Join(", ", values.ToArray()) + "]";
     }
 
+    // The scan's IsDeleted and FileValid are read by name, as the host's data binding does.
+    static string Flagged(object item, string name)
+    {
+        if ((bool)item.GetType().GetProperty("IsDeleted").GetValue(item, null))
+            name += " (deleted)";
+        if (item.GetType().GetProperty("FileValid").GetValue(item, null).ToString() != "Valid")
+            name += " (not valid)";
+        return name;
+    }
+
     // 6. Call log.
     static void ShowCalls(ICallManager calls)
     {
@@ -161,10 +171,10 @@ static class Program
         List<IAudio> musics = device.MusicManager.Musics.ToList();
         List<IVideo> videos = device.VideoManager.Folders.SelectMany(f => f.Items).ToList();
         List<IAppDocumentFile> documents = device.AppDocumentManager.Apps.SelectMany(a => a.Documents).ToList();
-        Console.WriteLine("  photos: " + Join(photos.Select(p => p.FileName)));
-        Console.WriteLine("  music: " + Join(musics.Select(p => p.FileName)));
-        Console.WriteLine("  videos: " + Join(videos.Select(p => p.FileName)));
-        Console.WriteLine("  documents: " + Join(documents.Select(p => p.FileName)));
+        Console.WriteLine("  photos: " + Join(photos.Select(p => Flagged(p, p.FileName))));
+        Console.WriteLine("  music: " + Join(musics.Select(p => Flagged(p, p.FileName))));
+        Console.WriteLine("  videos: " + Join(videos.Select(p => Flagged(p, p.FileName))));
+        Console.WriteLine("  documents: " + Join(documents.Select(p => Flagged(p, p.FileName))));
 
         if (photos.Count > 0)
         {

@@ -52,6 +52,8 @@ namespace ZALRELIN.Device.Android.Broken
 			// device's scan save folder. For example, Id "a1.dat" under "D:\scan" gives
 			// "D:\scan\a1".
 			localPath = IO.Path.Combine(Owner.Owner.Device.ScanSavePath, IO.Path.GetFileNameWithoutExtension(media.Id));
+			IsDeleted = media.IsDeleted;
+			FileValid = media.FileValid;
 
 		}
 		/// <summary>
@@ -63,7 +65,7 @@ namespace ZALRELIN.Device.Android.Broken
 		#region IFileObject 成员
 
         /// <summary>
-        /// 优先从手机下载文件到本地路径Path，若文件存在则直接通过文件流返回，若下载失败则返回Null
+        /// 优先从手机下载文件到本地路径LocalPath，若文件存在则直接通过文件流返回，若下载失败则返回Null
         /// </summary>
 		public IO.Stream Open(FileStreamAccess mode, IO.FileOptions options)
 		{

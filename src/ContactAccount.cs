@@ -1,6 +1,7 @@
 namespace ZALRELIN.Device.Android.Broken
 {
     using ZALRELIN.Device;
+    using ZALRELIN.Device.Base;
     using ZALRELIN.Device.Base.Contacts;
     using System;
     using System.Runtime.CompilerServices;

@@ -1,5 +1,4 @@
-using System;
-using System.Linq;
+using System.Collections.Generic;
 using ZALRELIN.Common;
 
 namespace ZALRELIN.Device.Android.Broken
@@ -72,8 +71,19 @@ namespace ZALRELIN.Device.Android.Broken
 
         private static bool SameValues(IContactNormalPropertyList a, IContactNormalPropertyList b)
         {
-            return a.Select(p => p.Value).OrderBy(v => v, StringComparer.Ordinal)
-                .SequenceEqual(b.Select(p => p.Value).OrderBy(v => v, StringComparer.Ordinal));
+            List<string> rest = new List<string>();
+            foreach (IContactNormalProperty item in b)
+            {
+                rest.Add(item.Value);
+            }
+            foreach (IContactNormalProperty item in a)
+            {
+                if (!rest.Remove(item.Value))
+                {
+                    return false;
+                }
+            }
+            return rest.Count == 0;
         }
     }
 }

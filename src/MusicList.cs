@@ -1,6 +1,7 @@
 using System.IO;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Base;
+using ZALRELIN.Conversion;
 using ZALRELIN.Device.Android.Broken.Recovery;
 using System.Drawing;
 

@@ -1,5 +1,6 @@
 using ZALRELIN.Device;
 using System.IO;
+using ZALRELIN.Conversion;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Android.Broken.Recovery;
 

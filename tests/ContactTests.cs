@@ -67,11 +67,11 @@ namespace ZALRELIN.Device.Android.Broken.Tests
             using (TestPhone phone = new TestPhone("recovery"))
             {
                 // 1 and 2: two live contacts alike (both stay); 3: deleted, repeats them; 4: deleted,
-                // same name but another number.
+                // same name and number but one more number.
                 phone.Database(Contacts2, Schema +
                     "INSERT INTO raw_contacts VALUES (1, 1, 0, 'Peter Alt'), (2, 1, 0, 'Peter Alt'), (3, 1, 1, 'Peter Alt'), (4, 1, 1, 'Peter Alt');" +
                     "INSERT INTO data (mimetype_id, raw_contact_id, data1, data2) VALUES (5, 1, '+49407654321', '1')," +
-                    " (5, 2, '+49407654321', '1'), (5, 3, '+49407654321', '1'), (5, 4, '+49401111111', '1');");
+                    " (5, 2, '+49407654321', '1'), (5, 3, '+49407654321', '1'), (5, 4, '+49407654321', '1'), (5, 4, '+49401111111', '1');");
 
                 IContact[] contacts = Load(phone).Contacts.ToArray();
 

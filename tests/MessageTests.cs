@@ -151,6 +151,7 @@ namespace ZALRELIN.Device.Android.Broken.Tests
                 IAttachment photo = mms[0].Attachments.Single(a => a.MediaType == MediaType.Picture);
                 Assert.Equal("photo.png", photo.FileName);
                 Assert.Equal(Picture, Read(photo));
+                Assert.Null(mms[0].Attachments.Single(a => a.MimeType == "text/plain").Open(FileStreamAccess.Read, FileOptions.None));
                 Assert.Equal(708, mms[1].Attachments.Single().Size);
             }
         }

@@ -48,17 +48,25 @@ namespace ZALRELIN.Device.Android.Broken.Tests
         {
             using (TestPhone phone = new TestPhone("recovery"))
             {
+                // An empty file in Android's trash: reported deleted and not valid.
+                phone.File("/sdcard/Documents/.trashed-1580515200-old.pdf", new byte[0]);
                 List<object> commits = new List<object>();
                 IMobileDevice device = Scanned(phone, commits);
 
                 IPhoto photo = device.PhotoManager.Folders.SelectMany(f => f.Items).Single();
                 IAudio song = device.MusicManager.Musics.Single();
                 IVideo video = device.VideoManager.Folders.SelectMany(f => f.Items).Single();
-                IAppDocumentFile document = device.AppDocumentManager.Apps.SelectMany(a => a.Documents).Single();
-                Assert.Equal(new[] { "a.jpg", "song.mp3", "clip.mp4", "report.pdf" },
-                    new[] { photo.FileName, song.FileName, video.FileName, document.FileName });
-                Assert.Equal(4, commits.Count);
-                Assert.All(new object[] { photo, song, video, document }, item => Assert.Contains(item, commits));
+                IAppDocumentFile[] documents = device.AppDocumentManager.Apps.SelectMany(a => a.Documents).ToArray();
+                IAppDocumentFile document = documents.Single(d => d.FileName == "report.pdf");
+                IAppDocumentFile trashed = documents.Single(d => d != document);
+                Assert.Equal(new[] { "a.jpg", "song.mp3", "clip.mp4", ".trashed-1580515200-old.pdf" },
+                    new[] { photo.FileName, song.FileName, video.FileName, trashed.FileName });
+                Assert.Equal(5, commits.Count);
+                Assert.All(new object[] { photo, song, video, document, trashed }, item => Assert.Contains(item, commits));
+                // The host reads the scan's flags by their property names, as a data binding does.
+                Assert.Equal(new[] { "False Valid", "False Valid", "False Valid", "False Valid", "True Invalid" },
+                    new object[] { photo, song, video, document, trashed }.Select(item =>
+                        item.GetType().GetProperty("IsDeleted").GetValue(item, null) + " " + item.GetType().GetProperty("FileValid").GetValue(item, null)));
             }
         }
 

@@ -63,7 +63,7 @@ namespace ZALRELIN.Device
             string mime = (mimeType ?? string.Empty).Trim().ToLowerInvariant();
             if (mime.Length == 0)
                 return MediaType.Unknown;
-            if (mime == "application/smil")
+            if (mime == "application/smil" || mime == "text/plain")
                 return MediaType.SmilTxt;
             if (mime == "text/x-vcard" || mime == "text/vcard")
                 return MediaType.ContactsTxt;

@@ -189,8 +189,6 @@ namespace ZALRELIN.Device.Base
         public int ExtCallType { get { return Record.extcalltype; } }
         public string Location { get { return Record.location; } }
         public bool Read { get { return Record.read; } }
-        public bool IsRecovered { get { return Record.IsRecovered; } }
-
         public string ContactName
         {
             get
@@ -247,8 +245,6 @@ namespace ZALRELIN.Device.Base
             get { return Record.snippet; }
             set { Record.snippet = value; }
         }
-
-        public bool IsRecovered { get { return Record.IsRecovered; } }
 
         /// <summary>False once the thread has been deleted.</summary>
         public bool ItemExists { get { return ItemState != DataItemState.Deleted; } }
@@ -325,7 +321,6 @@ namespace ZALRELIN.Device.Base
             set { Record.toName = value; }
         }
 
-        public bool IsRecovered { get { return Record.IsRecovered; } }
     }
 
     #endregion
@@ -368,8 +363,6 @@ namespace ZALRELIN.Device.Base
         public TimeSpan Duration { get { return Record.duration; } }
         public DateTime AddedTime { get { return Record.time; } }
         public DateTime ModifiedTime { get { return Record.time; } }
-        public bool IsRecovered { get { return Record.IsRecovered; } }
-
         public IAttachmentData Data
         {
             get { return new AttachmentData(Record.caption, Record.latitude, Record.longitude); }

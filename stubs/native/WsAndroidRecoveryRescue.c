@@ -509,8 +509,8 @@ static void walk(raw_handle *h, const char *hostDir, const char *devDir)
             copy_str(info.filePath, devPath, sizeof info.filePath);
             info.fileSize = (int64_t)st.st_size;
             info.fileType = kind;
-            info.isDeleted = 0;
-            info.fileValid = 1;
+            info.isDeleted = strncmp(name, ".trashed-", 9) == 0; /* Android's trash name */
+            info.fileValid = st.st_size > 0;
             call_cb(h, Callback_FileInfo, (int)sizeof info, &info);
         }
     }
