@@ -50,6 +50,7 @@ namespace ZALRELIN.Device.Android.Broken
 				// before the Image is returned.
 				var ms = new MemoryStream();
 				System.IO.StreamHelper.CopyTo(thumImgStream, ms);
+				ms.Position = 0;
 
 				var image = System.Drawing.Image.FromStream(ms);
 				return image;

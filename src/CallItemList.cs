@@ -43,7 +43,6 @@ namespace ZALRELIN.Device.Android.Broken
         public IAsyncTask Load(int pageSize, SyncPageReadHandler pageCompleted, SyncCompletedHandler callback, object userState)
         {
             //应用方式是读全部数据库，pageSize无意义
-            syncState = SyncState.Working;            
             return AsyncTask.NewTask(string.Empty,
                 new AsyncTaskFunc<int, SyncPageReadHandler>(LoadWorker),pageSize,pageCompleted, callback,userState).Start();
         }
@@ -55,6 +54,7 @@ namespace ZALRELIN.Device.Android.Broken
                 return true;
             }
             bool rlt = false;
+            syncState = SyncState.Working;
             // Cleared before the pulled databases are checked, so a failed load leaves the list
             // empty.
             this.ListClear();
@@ -75,16 +75,20 @@ namespace ZALRELIN.Device.Android.Broken
                 {
                     try
                     {
-                        // Parse errors are swallowed and the state is still set to Completed, so a
-                        // corrupt database yields a partial list that is not retried.
+                        // A parse error fails the load, and the list is not marked Completed, so
+                        // the next load reads it again.
                         ParseDB();
                     }
                     catch (Exception)
                     {
+                        rlt = false;
                     }
                     finally
                     {
-                        syncState = SyncState.Completed;
+                        if (rlt)
+                        {
+                            syncState = SyncState.Completed;
+                        }
                     }
                 }
             }

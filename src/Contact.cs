@@ -198,7 +198,7 @@ namespace ZALRELIN.Device.Android.Broken
 			// The constructor hooks events on lists that the lines below replace.
 			Contact contact = new Contact(owner);
 			contact.Record = (ContactRecord)Record.Clone();
-			contact.groups = new GroupPropertyList(this, groups);
+			contact.groups = new GroupPropertyList(contact, groups);
 			contact.emails = new NormalPropertyList(emails);
 			contact.addresses = new AddressPropertyList(addresses);
 			contact.numbers = new NormalPropertyList(numbers);

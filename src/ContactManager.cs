@@ -72,16 +72,20 @@ namespace ZALRELIN.Device.Android.Broken
                 {
                     try
                     {
-                        // As with call logs, any parse error still marks the load Completed, so it
-                        // is not retried.
+                        // As with call logs, a parse error fails the load and leaves it to be
+                        // retried.
                         ParseDB();
                     }
                     catch (Exception)
                     {
+                        rlt = false;
                     }
                     finally
                     {
-                        syncState = SyncState.Completed;
+                        if (rlt)
+                        {
+                            syncState = SyncState.Completed;
+                        }
                     }
                 }
             }

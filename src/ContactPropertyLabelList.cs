@@ -46,16 +46,20 @@ namespace ZALRELIN.Device.Android.Broken
             string name = nameProperty.Name;
             if (!string.IsNullOrEmpty(name) && !int.TryParse(name, out id))
             {
-                IContactPropertyLabel label = this.Find(name, labelType, PropertyLabelKind.SystemName | PropertyLabelKind.CustomLabel);
-                if (label == null)
+                // The lookup and the add are one step under SyncLock, so a label is added once.
+                lock (this.SyncLock)
                 {
-                    label = this.Add(id, name, name, labelType, PropertyLabelKind.CustomLabel);
+                    IContactPropertyLabel label = this.Find(name, labelType, PropertyLabelKind.SystemName | PropertyLabelKind.CustomLabel);
+                    if (label == null)
+                    {
+                        label = this.Add(id, name, name, labelType, PropertyLabelKind.CustomLabel);
+                    }
+                    else
+                    {
+                        nameProperty.Name = label.Id.ToString();
+                    }
+                    return label;
                 }
-                else
-                {
-                    nameProperty.Name = label.Id.ToString();
-                }
-                return label;
             }
             return null;
         }
@@ -69,12 +73,15 @@ namespace ZALRELIN.Device.Android.Broken
             int id = 0;
             if (!string.IsNullOrEmpty(name) && !int.TryParse(name, out id))
             {
-                IContactPropertyLabel label = this.Find(name, PropertyLabelType.CustomProperty, PropertyLabelKind.CustomLabel);
-                if (label == null)
+                lock (this.SyncLock)
                 {
-                    label = this.Add(id, name, name, PropertyLabelType.CustomProperty, PropertyLabelKind.CustomLabel);
+                    IContactPropertyLabel label = this.Find(name, PropertyLabelType.CustomProperty, PropertyLabelKind.CustomLabel);
+                    if (label == null)
+                    {
+                        label = this.Add(id, name, name, PropertyLabelType.CustomProperty, PropertyLabelKind.CustomLabel);
+                    }
+                    return label;
                 }
-                return label;
             }
             return null;
         }

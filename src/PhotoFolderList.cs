@@ -56,13 +56,13 @@ namespace ZALRELIN.Device.Android.Broken
 
         /// <summary>
         /// This is created lazily on first access, placed at the device's scan save path, and added
-        /// to the list. Later calls return the same instance.
+        /// to the list. Later calls return the same instance while the list still holds it.
         /// </summary>
         public PhotoFolder RecoveryFolder
         {
             get
             {
-                if (this.recoveryFolder == null)
+                if (this.recoveryFolder == null || !this.Contains(this.recoveryFolder))
                 {
                     this.recoveryFolder = new PhotoFolder(this.owner, this.owner.Device.ScanSavePath, MediaFolderCategory.Backup, MediaAttributes.None);
                     this.ListAdd(this.recoveryFolder);

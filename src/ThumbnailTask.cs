@@ -37,10 +37,14 @@ namespace ZALRELIN.Device.Android.Broken
         protected override bool OnWork(object workUserState)
         {
             bool result = false;
-            // This waits with no time limit, including when the download fails, re-queuing the
-            // fetch every 500 ms until the file is present and marked Success.
+            // This waits with no time limit, re-queuing the fetch every 500 ms until the file is
+            // present and marked Success, or the download is marked Failed.
             while (!File.Exists(this.filePath) || this.media.DownloadLocalType != DownloadStateType.Success)
             {
+                if (this.media.DownloadLocalType == DownloadStateType.Failed)
+                {
+                    return false;
+                }
                 this.Sleep(500);
                 this.device.FetchManager.AddPerFetchFile(this.media);
             }
@@ -66,7 +70,10 @@ namespace ZALRELIN.Device.Android.Broken
                     }
                     catch (Exception e)
                     {
-                        thumb.Dispose();
+                        if (thumb != null)
+                        {
+                            thumb.Dispose();
+                        }
                         image.Dispose();
                     }
                 }

@@ -63,14 +63,14 @@ namespace ZALRELIN.Device.Android.Broken
 		#endregion
 
 		/// <summary>
-		/// The recovery folder is created on first use, pointing at the device's scan save path,
-		/// and added without being marked as a change.
+		/// The recovery folder is created on first use, and again once the list has been cleared,
+		/// pointing at the device's scan save path, and added without being marked as a change.
 		/// </summary>
 		public VideoFolder RecoveryFolder
 		{
 			get
 			{
-				if (this.recoveryFolder == null)
+				if (this.recoveryFolder == null || !this.Contains(this.recoveryFolder))
 				{
 					this.recoveryFolder = new VideoFolder(this.owner, this.owner.Device.ScanSavePath, MediaFolderCategory.Recovery);
 					this.ListAdd(this.recoveryFolder);

@@ -55,6 +55,7 @@ namespace ZALRELIN.Device.Android.Broken
                 // from it.
                 MemoryStream ms = new MemoryStream();
                 StreamHelper.CopyTo(stream, ms);
+                ms.Position = 0;
                 return Image.FromStream(ms);
             }
         }

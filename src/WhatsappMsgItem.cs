@@ -72,8 +72,8 @@ namespace ZALRELIN.Device.Android.Broken {
         }
 
         /// <summary>
-        /// Reads the id of the owning thread, or 0 with no thread, but the setter writes the
-        /// message's own id.
+        /// Reads the id of the owning thread, or 0 with no thread; the setter writes the record's
+        /// thread id.
         /// </summary>
         public int ThreadId {
             get {
@@ -83,7 +83,7 @@ namespace ZALRELIN.Device.Android.Broken {
                 return 0;
             }
             set {
-                Record.id = value;
+                Record.threadId = value;
             }
         }
         #endregion

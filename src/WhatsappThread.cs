@@ -31,8 +31,7 @@ namespace ZALRELIN.Device.Android.Broken {
 
 
         /// <summary>
-        /// A change to the message list is passed up only while the thread is already Modified;
-        /// otherwise the thread's state stays the same.
+        /// Adding or removing a message, or an attachment, marks an unchanged thread Modified.
         /// </summary>
         private void OnSmsItemChanged(object sender, DataItemChangeEventArgs e) {
             switch (e.Action) {
@@ -40,7 +39,7 @@ namespace ZALRELIN.Device.Android.Broken {
                 case DataItemAction.Removed:
                 case DataItemAction.AttachmentAdded:
                 case DataItemAction.AttachmentRemoved:
-                    if (this.ItemState == DataItemState.Modified) {
+                    if (this.ItemState == DataItemState.Normal) {
                         this.SetModified();
                     }
                     break;

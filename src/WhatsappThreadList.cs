@@ -16,8 +16,8 @@ namespace ZALRELIN.Device.Android.Broken {
 
         /// <summary>
         /// The phone database task must finish before the WhatsApp scan runs, and parsing runs only
-        /// if both succeed. Parse errors are swallowed, and the list is still marked Complete so
-        /// callers never wait on it again.
+        /// if both succeed. A parse error fails the load, and the list is marked Complete only after
+        /// a successful parse.
         /// </summary>
         protected override bool OnWayLoad(AsyncTask task, MobileResLoadWay loadWay) {
             bool ret = false;
@@ -36,9 +36,12 @@ namespace ZALRELIN.Device.Android.Broken {
                         this.ParseDB(task);
                     }
                     catch (Exception) {
+                        ret = false;
                     }
                     finally {
-                        this.syncState = SyncState.Complete;
+                        if (ret) {
+                            this.syncState = SyncState.Complete;
+                        }
                     }
                 }
             }

@@ -201,6 +201,30 @@ namespace ZALRELIN.Device.Android.Broken.Tests
                 Assert.Equal("IMG-1.jpg", image.FileName);
                 Assert.Equal(Picture, Get(phone, image));
                 Assert.Equal(Picture, Read(image));
+                // Setting a message's thread id keeps its own id.
+                messages[0].GetType().GetProperty("ThreadId").SetValue(messages[0], 7);
+                Assert.Equal(1, ((IWhatsappMsgItem)messages[0]).Id);
+            }
+        }
+
+        [Fact]
+        public void AnUnreadableDatabaseFailsTheLoadEachTime()
+        {
+            using (TestPhone phone = new TestPhone("recovery"))
+            {
+                byte[] garbage = System.Text.Encoding.ASCII.GetBytes("not a database");
+                phone.File("/data/data/com.android.providers.contacts/databases/contacts2.db", garbage);
+                phone.File(CallLog, garbage);
+                phone.File(WhatsappBackup, garbage);
+                IMobileDevice device = phone.Open();
+
+                // Contacts, calls and WhatsApp chats: the load fails, and a second load reads again.
+                foreach (Func<IAsyncTask> load in new Func<IAsyncTask>[] { () => device.ContactManager.Load(null, null),
+                    () => device.CallManager.CallLog.Load(null, null), () => device.Connection.GetService<IWhatsappManager>().Threads.Load(null, null) })
+                {
+                    Assert.False(load().Start().WaitDone());
+                    Assert.False(load().Start().WaitDone());
+                }
             }
         }
 

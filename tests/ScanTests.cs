@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 using ZALRELIN.Device;
 
@@ -101,10 +102,48 @@ namespace ZALRELIN.Device.Android.Broken.Tests
                 Get(s => song.Get(s, null, null), phone.Root + "-first.mp3");
 
                 File.Delete(phone.Root + "/sdcard/Music/song.mp3");
+                File.Delete(phone.Root + "/sdcard/DCIM/Camera/a.jpg");
                 foreach (string fetched in Directory.GetFiles(phone.ScanFolder))
                     File.Delete(fetched);
                 Get(s => song.Get(s, null, null), phone.Root + "-second.mp3", false);
                 File.Delete(phone.Root + "-first.mp3");
+
+                // The photo's fetch fails too, and then its thumbnail fails instead of waiting.
+                IPhoto photo = device.PhotoManager.Folders.SelectMany(f => f.Items).Single();
+                Get(s => photo.Get(s, null, null), phone.Root + "-a.jpg", false);
+                IAsyncTask thumbnail = photo.GetThumbnail(new FileConsumer(phone.Root + "-thumb.jpg"), new Size(20, 10), null, null);
+                Task<bool> done = Task.Run(() => thumbnail.Start().WaitDone());
+                Assert.True(done.Wait(10000), "the thumbnail task still waits");
+                Assert.False(done.Result);
+            }
+        }
+
+        [Fact]
+        public void MediaFoundAfterTheHostClearedAPageAreListed()
+        {
+            using (TestPhone phone = new TestPhone("recovery"))
+            {
+                phone.File("/sdcard/DCIM/Camera/a.jpg", Jpeg(40, 30));
+                phone.File("/sdcard/DCIM/Camera/b.jpg", Jpeg(40, 30));
+                phone.File("/sdcard/Movies/a.mp4", new byte[] { 0, 0, 0, 0x18, 0x66, 0x74, 0x79, 0x70 });
+                phone.File("/sdcard/Movies/b.mp4", new byte[] { 0, 0, 0, 0x18, 0x66, 0x74, 0x79, 0x70 });
+                IMobileDevice device = phone.Open();
+                // The host opens the photo and video pages, which clears them, once the first of each is found.
+                List<object> checkedManagers = new List<object>();
+                DataItemCommitEventHandler check = delegate(object sender, DataItemCommitEventArgs e)
+                {
+                    if (!checkedManagers.Contains(sender))
+                    {
+                        checkedManagers.Add(sender);
+                        ((IMobileResManager)sender).CheckLoad(PurposeOfPrepareLoad.Load, null, null);
+                    }
+                };
+                device.PhotoManager.ContentItemCommited += check;
+                device.VideoManager.ContentItemCommited += check;
+                TestPhone.Run(device.Connection.GetService<IRecoveryManager>().RawScan(RawScanType.Quick, RawScanFileType.Photo | RawScanFileType.Video, null, null));
+
+                Assert.Single(device.PhotoManager.Folders.SelectMany(f => f.Items));
+                Assert.Single(device.VideoManager.Folders.SelectMany(f => f.Items));
             }
         }
 

@@ -568,7 +568,7 @@ namespace ZALRELIN.Device
     {
     }
 
-    public partial interface IMobileResManager
+    public partial interface IMobileResManager : IMobilePrepareLoadSync
     {
     }
 

@@ -111,7 +111,7 @@ namespace ZALRELIN.Device
     {
     }
 
-    public partial interface IPhotoManager
+    public partial interface IPhotoManager : IMobileResManager
     {
         IPhotoFolderList Folders { get; }
         event DataItemCommitEventHandler ContentItemCommited;
@@ -212,7 +212,7 @@ namespace ZALRELIN.Device
         IVideoFolder Find(string path);
     }
 
-    public partial interface IVideoManager
+    public partial interface IVideoManager : IMobileResManager
     {
         IVideoFolderList Folders { get; }
         event DataItemCommitEventHandler ContentItemCommited;

@@ -111,6 +111,7 @@ namespace ZALRELIN.Device.Base
 
     public partial class BaseWhatsappMessageRecord : BaseMsgItemRecord
     {
+        public int threadId;
         public string keyId;
         public bool fromMe;
         public int status;
