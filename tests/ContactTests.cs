@@ -8,7 +8,7 @@ namespace ZALRELIN.Device.Android.Broken.Tests
     // Job 5: contacts from the phone's contacts2.db.
     public class ContactTests
     {
-        const string Contacts2 = "/data/data/com.android.providers.contacts/databases/contacts2.db";
+        internal const string Contacts2 = "/data/data/com.android.providers.contacts/databases/contacts2.db";
 
         // Tables and columns of the sample's contacts2.sql that the reader needs; mimetype ids as there.
         const string Schema =

@@ -213,7 +213,7 @@ namespace ZALRELIN.Device.Android.Broken.Tests
             using (TestPhone phone = new TestPhone("recovery"))
             {
                 byte[] garbage = System.Text.Encoding.ASCII.GetBytes("not a database");
-                phone.File("/data/data/com.android.providers.contacts/databases/contacts2.db", garbage);
+                phone.File(ContactTests.Contacts2, garbage);
                 phone.File(CallLog, garbage);
                 phone.File(WhatsappBackup, garbage);
                 IMobileDevice device = phone.Open();
