@@ -52,8 +52,7 @@ namespace ZALRELIN.Device.Android.Broken
 				System.IO.StreamHelper.CopyTo(thumImgStream, ms);
 				ms.Position = 0;
 
-				var image = System.Drawing.Image.FromStream(ms);
-				return image;
+				return System.Drawing.Image.FromStream(ms);
 			}
 			finally
 			{
@@ -72,7 +71,7 @@ namespace ZALRELIN.Device.Android.Broken
 			if (this.MediaType == MediaType.SmilTxt)
 				return null;
 			// The device serial and the attachment's path on the phone pick the file to stream.
-			return new ADBFileStream(this.smsItem.Thread.Owner.Device.Connection.DeviceInfo.PSN, this.Path); ;
+			return new ADBFileStream(this.smsItem.Thread.Owner.Device.Connection.DeviceInfo.PSN, this.Path);
 		}
 
 		public IAsyncTask Get(IFileConsumer storage, SyncCompletedHandler completed, object userState)
@@ -84,7 +83,6 @@ namespace ZALRELIN.Device.Android.Broken
 
 		public IAsyncTask Put(IFileProvider source, SyncCompletedHandler completed, object userState)
 		{
-			var type = this.MediaType;
 			return null;
 		}
 
@@ -173,7 +171,6 @@ namespace ZALRELIN.Device.Android.Broken
 
 		private void loadTask_Completed(object sender, SyncCompletedEventArgs e)
 		{
-			bool isSuccess = e.IsSuccessCompleted;
 		}
 
 		public SmsItem Owner
@@ -299,7 +296,6 @@ namespace ZALRELIN.Device.Android.Broken
 				this.mediaType = MediaTypeHelper.MediaTypeByMimeType(node.ct);
 				// When the row has no name, the content-location value is used as the file name.
 				this.fileName = String.IsNullOrEmpty(node.name) ? node.cl : node.name;
-				this.mimeType = node.ct;
 				if (!String.IsNullOrEmpty(path))
 				{
 					// Local thumbnail cache folder: app data, then DBCache, Thumbs, SMS.

@@ -125,11 +125,11 @@ namespace ZALRELIN.Device.Android.Broken
                 dbPath = owner.Device.ScanLogsDBPath;
                 table = "logs";
             }
-            using (AndroidCalllogDB m_db = new AndroidCalllogDB(dbPath, table, false))
+            using (AndroidCalllogDB db = new AndroidCalllogDB(dbPath, table, false))
             {
-                if (m_db.Exists)
+                if (db.Exists)
                 {
-                    foreach (BaseCalllogRecord record in m_db.GetItems())
+                    foreach (BaseCalllogRecord record in db.GetItems())
                     {
                         if (!Find(record))
                         {

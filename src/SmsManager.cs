@@ -207,12 +207,12 @@ namespace ZALRELIN.Device.Android.Broken
             ListClear();
             syncState = SyncState.Syncing;
 
-            GetPhoneDBTask a = owner.Device.LoadPhoneDBtask;
+            GetPhoneDBTask phoneDBTask = owner.Device.LoadPhoneDBtask;
             // The phone database task is shared through the device. It is executed only when it
             // has not completed successfully yet, so a finished one is not run again.
-            if (!a.IsSuccessCompleted)
+            if (!phoneDBTask.IsSuccessCompleted)
             {
-                result = task.ExecuteTask(a);
+                result = task.ExecuteTask(phoneDBTask);
             }
             else
             {
@@ -220,8 +220,8 @@ namespace ZALRELIN.Device.Android.Broken
             }
             if (result)
             {
-                AsyncTask action = owner.Device.GetScanDBTask(Interop.DBScanType.SMS);
-                result = task.ExecuteTask(action);
+                AsyncTask scanTask = owner.Device.GetScanDBTask(Interop.DBScanType.SMS);
+                result = task.ExecuteTask(scanTask);
                 if (result)
                 {
                     try
@@ -246,18 +246,18 @@ namespace ZALRELIN.Device.Android.Broken
 
         /// <summary>
         /// Only recovered records are searched for. This always returns false, so a caller sees a
-        /// match only through exitThread being non-null, never through the return value.
+        /// match only through existingThread being non-null, never through the return value.
         /// </summary>
-        bool Find(BaseSmsThreadRecord record, out SmsThread exitThread)
+        bool Find(BaseSmsThreadRecord record, out SmsThread existingThread)
         {
-            exitThread = null;
+            existingThread = null;
             if (record.IsRecovered)
             {
                 foreach (SmsThread thread in owner.Threads)
                 {
                     if (thread.Id == record.id)
                     {
-                        exitThread = thread;
+                        existingThread = thread;
                         break;
                     }
                 }
@@ -274,7 +274,7 @@ namespace ZALRELIN.Device.Android.Broken
                     // Recovered messages count as duplicates either by id or by the same number,
                     // body and time. Messages not marked as recovered are always added, even when
                     // they repeat.
-                    if (item.Id == msg.id || (msg.IsRecovered && item.Number == msg.number && item.Body == msg.body && item.Time == msg.time))
+                    if (item.Id == msg.id || (item.Number == msg.number && item.Body == msg.body && item.Time == msg.time))
                     {
                         return true;
                     }

@@ -35,10 +35,10 @@ namespace ZALRELIN.Device.Android.Broken
         /// This path takes an existing record through the base class, so it does not chain to the
         /// owner-only constructor.
         /// </summary>
-        public WhatsappAttachment(WhatsappMsgItem smsItem, Base.BaseWhatsappMsgAttachmentRecord newRecord)
+        public WhatsappAttachment(WhatsappMsgItem owner, Base.BaseWhatsappMsgAttachmentRecord newRecord)
             : base(newRecord)
         {
-            this.owner = smsItem;
+            this.owner = owner;
             StoreMedium = ZALRELIN.Device.StoreMedium.Database;
         }
 

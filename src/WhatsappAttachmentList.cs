@@ -8,8 +8,8 @@ namespace ZALRELIN.Device.Android.Broken {
     internal class WhatsappAttachmentList : ZALRELIN.Device.Base.BaseAttachmentList<WhatsappAttachment, IWhatsappAttachment>, IWhatsappAttachmentList {
         private WhatsappMsgItem owner;
 
-        public WhatsappAttachmentList(WhatsappMsgItem smsItem) {
-            this.owner = smsItem;
+        public WhatsappAttachmentList(WhatsappMsgItem owner) {
+            this.owner = owner;
         }
         #region ISmsAttachmentList 成员
 

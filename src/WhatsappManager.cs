@@ -28,7 +28,7 @@ namespace ZALRELIN.Device.Android.Broken {
             get {
                 // Uses the cached count while the stats are not dirtied. Otherwise it counts
                 // messages only once the thread list has fully synced, and reports 0 before that.
-                if (threads.StatItem.IsDirtied == false) {
+                if (!threads.StatItem.IsDirtied) {
                     return threads.StatItem.Count;
                 }
                 else {

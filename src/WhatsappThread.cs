@@ -17,7 +17,7 @@ namespace ZALRELIN.Device.Android.Broken {
         internal WhatsappThread(WhatsappManager owner) {
             this.owner = owner;
             this.items = new WhatsappMsgItemList(this);
-            this.items.ItemChanged += new DataItemChangeEventHandler(this.OnSmsItemChanged);
+            this.items.ItemChanged += new DataItemChangeEventHandler(this.OnMsgItemChanged);
         }
         internal WhatsappThread(WhatsappManager owner, BaseWhatsappMsgThreadRecord record)
             : base(record) {
@@ -26,14 +26,14 @@ namespace ZALRELIN.Device.Android.Broken {
                 owner.maxThreadId = record.id;
             }
             this.items = new WhatsappMsgItemList(this);
-            this.items.ItemChanged += new DataItemChangeEventHandler(this.OnSmsItemChanged);
+            this.items.ItemChanged += new DataItemChangeEventHandler(this.OnMsgItemChanged);
         }
 
 
         /// <summary>
         /// Adding or removing a message, or an attachment, marks an unchanged thread Modified.
         /// </summary>
-        private void OnSmsItemChanged(object sender, DataItemChangeEventArgs e) {
+        private void OnMsgItemChanged(object sender, DataItemChangeEventArgs e) {
             switch (e.Action) {
                 case DataItemAction.Added:
                 case DataItemAction.Removed:

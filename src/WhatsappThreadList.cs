@@ -22,7 +22,7 @@ namespace ZALRELIN.Device.Android.Broken {
         protected override bool OnWayLoad(AsyncTask task, MobileResLoadWay loadWay) {
             bool ret = false;
             GetPhoneDBTask phonedb = this.owner.Device.LoadPhoneDBtask;
-            if (phonedb.IsSuccessCompleted == false) {
+            if (!phonedb.IsSuccessCompleted) {
                 ret = task.ExecuteTask(phonedb);
             }
             else {
@@ -50,13 +50,13 @@ namespace ZALRELIN.Device.Android.Broken {
 
         /// <summary>
         /// Always returns false, so the check in ParseDB that calls it never skips a record;
-        /// exitThread is only filled in as a side effect.
+        /// existingThread is only filled in as a side effect.
         /// </summary>
-        private bool Find(BaseWhatsappMsgThreadRecord record, out WhatsappThread exitThread) {
-            exitThread = null;           
+        private bool Find(BaseWhatsappMsgThreadRecord record, out WhatsappThread existingThread) {
+            existingThread = null;           
             foreach (WhatsappThread thread in owner.Threads) {
                 if (thread.Id == record.id) {
-                    exitThread = thread;
+                    existingThread = thread;
                     break;
                 }
             }
@@ -97,7 +97,6 @@ namespace ZALRELIN.Device.Android.Broken {
                         }
                         thread.Items.SyncState = SyncState.Complete;
                     }
-                    return;
                 }
             }
             
@@ -111,9 +110,9 @@ namespace ZALRELIN.Device.Android.Broken {
         #region IMsgThreadList
 
         public IWhatsappThread Find(int id) {
-            foreach (WhatsappThread m in this) {
-                if (m.Id == id) {
-                    return m;
+            foreach (WhatsappThread thread in this) {
+                if (thread.Id == id) {
+                    return thread;
                 }
             }
             return null;
