@@ -376,7 +376,7 @@ namespace ZALRELIN.Device.Android.Broken
         bool GetMaxDrive(out string maxDrivePath)
         {
             //获取最大分区
-            long totalSize = 0;
+            long maxFreeSpace = 0;
             
             string maxPath = string.Empty;
             bool result = false;
@@ -384,9 +384,9 @@ namespace ZALRELIN.Device.Android.Broken
             foreach (DriveInfo drive in DriveInfo.GetDrives())
             {
                 if (drive.DriveType == DriveType.Fixed && drive.IsReady && IsCanWrite(drive.Name)
-                    && drive.TotalFreeSpace > totalSize)
+                    && drive.TotalFreeSpace > maxFreeSpace)
                 {
-                    totalSize = drive.TotalFreeSpace;
+                    maxFreeSpace = drive.TotalFreeSpace;
                     maxPath = drive.Name;
                     result = true;
                 }

@@ -59,8 +59,7 @@ namespace ZALRELIN.Device.Android.Broken
 					IUSBDeviceBaseInfo deviceInfo = connection.DeviceInfo as IUSBDeviceBaseInfo;
 					if (deviceInfo.DeviceNode != null && deviceInfo.DeviceNode.SerialNumber == psn)
 					{
-						BrokenDevice bd = new BrokenDevice(connection);
-						task.Result = bd;
+						task.Result = new BrokenDevice(connection);
 						ret = true;
 						break;
 					}

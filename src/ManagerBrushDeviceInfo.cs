@@ -54,7 +54,7 @@ namespace ZALRELIN.Device.Android.Broken
                     Directory.CreateDirectory(flashFolder);
                 }
 
-                string filePath = Path.Combine(flashFolder, "AndroidDeviceInfo.xml"); ;
+                string filePath = Path.Combine(flashFolder, "AndroidDeviceInfo.xml");
                 // Overwrites the single-device file each time, so only the last flashed phone is
                 // kept.
                 xmlDoc.Save(filePath);

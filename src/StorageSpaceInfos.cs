@@ -61,11 +61,11 @@ namespace ZALRELIN.Device.Android.Broken
     /// </summary>
     protected override bool OnLoad(AsyncTask task, object userState)
     {
-      bool retRet = false;
+      bool result = false;
 
       string storagePath = this.device.ScanSavePath;
       FileInfo fileRoot = new FileInfo(storagePath);
-      DriveInfo driveInfo = FindBackupDrive(fileRoot.Directory);
+      DriveInfo driveInfo = FindDrive(fileRoot.Directory);
       if (driveInfo.IsReady)
       {
         this.card.Available = driveInfo.AvailableFreeSpace;
@@ -81,16 +81,16 @@ namespace ZALRELIN.Device.Android.Broken
         this.externalCard.Available = driveInfo.AvailableFreeSpace;
         this.externalCard.Total = driveInfo.TotalSize;
         this.externalCard.Used = driveInfo.TotalSize - driveInfo.AvailableFreeSpace;
-        retRet = true;
+        result = true;
       }
-      return retRet;
+      return result;
     }
 
     /// <summary>
     /// Walks from the directory up through its parents until one matches a drive root name, so a
     /// mounted folder is matched before the plain drive letter.
     /// </summary>
-    private static DriveInfo FindBackupDrive(DirectoryInfo dirInfo)
+    private static DriveInfo FindDrive(DirectoryInfo dirInfo)
     {
       DriveInfo destDrive = null;
 

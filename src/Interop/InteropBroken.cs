@@ -27,15 +27,15 @@ namespace ZALRELIN.Device.Android.Broken.Interop
         /// Handle from WSARW_InitRawRecovery. IntPtr.Zero means raw recovery is not initialised,
         /// and every raw scan or fetch call checks it first.
         /// </summary>
-        public static IntPtr HWND = IntPtr.Zero;
+        public static IntPtr rawRecoveryHandle = IntPtr.Zero;
         /// <summary>
-        /// Guards the init and uninit of HWND so two threads cannot both open a raw recovery
+        /// Guards the init and uninit of rawRecoveryHandle so two threads cannot both open a raw recovery
         /// handle.
         /// </summary>
         static object lockhandle = new object();
         static IntPtr FactoryModeHandler = IntPtr.Zero;
 
-        static bool isInitRescue = false;
+        static bool isInitLog = false;
         static bool isInitDBRecovery = false;
         static bool isUpdateConfigerDB = false;
         #endregion
@@ -47,9 +47,9 @@ namespace ZALRELIN.Device.Android.Broken.Interop
         /// </summary>
         internal static void InitLog()
         {
-            if (!isInitRescue)
+            if (!isInitLog)
             {
-                isInitRescue = true;
+                isInitLog = true;
                 string logFolder = Path.Combine(BaseConfig.MyAppDataPath, "Brokenlog");
                 if (!Directory.Exists(logFolder))
                 {
@@ -109,17 +109,17 @@ namespace ZALRELIN.Device.Android.Broken.Interop
             Int32 len = 65536; // 64K buff
             Int32 count = 0;
 
-            int numBytes;
+            int deviceCount;
 
             IntPtr buff = Marshal.AllocHGlobal(len);
             try
             {
                 // The return value is used as the number of strings to read, not as an error code;
                 // a negative value yields an empty list.
-                numBytes = WsAndroidRecoveryRescue.WSAR_GetSupportDevices(buff, len, ref count);
+                deviceCount = WsAndroidRecoveryRescue.WSAR_GetSupportDevices(buff, len, ref count);
                 string str;
-                IntPtr wordPtr = new IntPtr(buff.ToInt64());
-                for (int i = 0; i <= numBytes - 1; i++)
+                IntPtr wordPtr = buff;
+                for (int i = 0; i <= deviceCount - 1; i++)
                 {
                     str = Marshal.PtrToStringAnsi(wordPtr);
                     listDevices.Add(str);
@@ -190,7 +190,7 @@ namespace ZALRELIN.Device.Android.Broken.Interop
                 Trace.WriteLine(String.Format("End WSAR_DownloadRescueEnviroment return {0}", ret));
                 // Only DBRecoveryError.SUCCESS (0) counts as success, and an exception also gives
                 // false.
-                return (ret == (int)DBRecoveryError.SUCCESS) ? true : false;
+                return ret == (int)DBRecoveryError.SUCCESS;
             }
             catch (Exception ex)
             {
@@ -323,7 +323,7 @@ namespace ZALRELIN.Device.Android.Broken.Interop
                 Trace.WriteLine(String.Format("[WsAndroidRecoveryRescue] - WSAR_IsRecoveryDeviceReady {0} Begin...", deviceSerial));
                 int ret = WsAndroidRecoveryRescue.WSAR_IsRecoveryDeviceReady(deviceSerial);
                 Trace.WriteLine(String.Format("[WsAndroidRecoveryRescue] - WSAR_IsRecoveryDeviceReady End, ret={0}", ret));
-                return ret != 0 ? true : false;
+                return ret != 0;
             }
             catch (Exception ex)
             {
@@ -405,43 +405,43 @@ namespace ZALRELIN.Device.Android.Broken.Interop
         {            
             // Swaps Media for Databases. Every "Media" in the path is replaced, not just the last
             // folder.
-            string dstPath = GetWhatsappAttachRemotePath(serial).Replace("Media", "Databases");
+            string backupPath = GetWhatsappAttachRemotePath(serial).Replace("Media", "Databases");
             
             #region
             // Only phone-side paths are searched. A Windows-style path returns an empty string.
-            if (dstPath.StartsWith("/"))
+            if (backupPath.StartsWith("/"))
             {
                 int lenDbBackup = 1024;
                 byte[] cBytesDbBackup = new byte[lenDbBackup];
 
                 IntPtr bufferDbBackup = Marshal.AllocHGlobal(cBytesDbBackup.Length);
                 Marshal.Copy(cBytesDbBackup, 0, bufferDbBackup, lenDbBackup);
-                Trace.WriteLine(String.Format("Begin WsAndroidRL_GetLastModifiedFile from {0}", dstPath));
+                Trace.WriteLine(String.Format("Begin WsAndroidRL_GetLastModifiedFile from {0}", backupPath));
 
                 // Looks for the newest .crypt7 file in the folder. A return of 0 means the buffer
                 // holds its full path.
-                int ret = WsAndroidRecoveryRescue.WSARW_GetLastModifiedFile(serial, dstPath, ".crypt7", bufferDbBackup, lenDbBackup);
+                int ret = WsAndroidRecoveryRescue.WSARW_GetLastModifiedFile(serial, backupPath, ".crypt7", bufferDbBackup, lenDbBackup);
                 if (ret == 0)
                 {
                     Marshal.Copy(bufferDbBackup, cBytesDbBackup, 0, cBytesDbBackup.Length);
-                    dstPath = System.Text.Encoding.Default.GetString(cBytesDbBackup).TrimEnd('\0');
+                    backupPath = System.Text.Encoding.Default.GetString(cBytesDbBackup).TrimEnd('\0');
                 }
                 else
                 {
-                    dstPath = String.Empty;
+                    backupPath = String.Empty;
                 }
 
-                Trace.WriteLine(String.Format("End WsAndroidRL_GetLastModifiedFile ret={0} file {1} ", ret, dstPath));
+                Trace.WriteLine(String.Format("End WsAndroidRL_GetLastModifiedFile ret={0} file {1} ", ret, backupPath));
 
                 Marshal.FreeHGlobal(bufferDbBackup);
             }
             else
             {
-                dstPath = String.Empty;
+                backupPath = String.Empty;
             }
             #endregion
 
-            return dstPath;
+            return backupPath;
         }
         #endregion
 
@@ -454,19 +454,19 @@ namespace ZALRELIN.Device.Android.Broken.Interop
             // Idempotent: an existing handle is reused and the serial is ignored.
             lock (lockhandle)
             {
-                if (IntPtr.Zero != HWND)
+                if (IntPtr.Zero != rawRecoveryHandle)
                 {
                     return true;
                 }
 
                 try
                 {
-                    HWND = WsAndroidRecoveryRescue.WSARW_InitRawRecovery(serial);
-                    // FactoryModeHandler is initialised together with HWND, but only HWND decides
+                    rawRecoveryHandle = WsAndroidRecoveryRescue.WSARW_InitRawRecovery(serial);
+                    // FactoryModeHandler is initialised together with rawRecoveryHandle, but only rawRecoveryHandle decides
                     // success.
                     FactoryModeHandler = WsSdCardRecover.WSSDREC_InitRecovery(1);
 
-                    return HWND != IntPtr.Zero;
+                    return rawRecoveryHandle != IntPtr.Zero;
                 }
                 catch (Exception ex)
                 {
@@ -480,14 +480,14 @@ namespace ZALRELIN.Device.Android.Broken.Interop
         {
             lock (lockhandle)
             {
-                if (IntPtr.Zero == HWND)
+                if (IntPtr.Zero == rawRecoveryHandle)
                 {
                     return;
                 }
 
                 try
                 {
-                    WsAndroidRecoveryRescue.WSARW_UnInitRawRecovery(HWND);
+                    WsAndroidRecoveryRescue.WSARW_UnInitRawRecovery(rawRecoveryHandle);
                 }
                 catch (Exception ex)
                 {
@@ -497,7 +497,7 @@ namespace ZALRELIN.Device.Android.Broken.Interop
                 {
                     // Cleared even if the native uninit throws, so a later InitRawRecovery starts
                     // fresh.
-                    HWND = IntPtr.Zero;
+                    rawRecoveryHandle = IntPtr.Zero;
                 }
             }
         }
@@ -509,25 +509,25 @@ namespace ZALRELIN.Device.Android.Broken.Interop
                 Directory.CreateDirectory(tempPath);
             }
 
-            if (IntPtr.Zero != HWND)
+            if (IntPtr.Zero != rawRecoveryHandle)
             {
                 try
                 {
                     // A failure to set the file type is logged only, and the scan goes on with
                     // whatever type the library keeps.
-                    int ret = WsAndroidRecoveryRescue.WSARW_SetScanFileType(HWND, (uint)scanType);
+                    int ret = WsAndroidRecoveryRescue.WSARW_SetScanFileType(rawRecoveryHandle, (uint)scanType);
                     if (ret != 0)
                     {
                         Trace.WriteLine("[InteropBroken] - StartScanSD WSARW_SetScanFileType fail:" + ret);
                     }
 
-                    ret = WsAndroidRecoveryRescue.WSARW_SetScanTempPath(HWND, tempPath);
+                    ret = WsAndroidRecoveryRescue.WSARW_SetScanTempPath(rawRecoveryHandle, tempPath);
                     if (ret == 0)
                     {
                         // Held in a static field so the delegate is not garbage collected while
                         // native code still calls it during the scan.
                         opeRawCallBack = new OPE_CALLBACK(OpeCallBack);
-                        ret = WsAndroidRecoveryRescue.WSARW_ScanDisk(HWND, opeRawCallBack);
+                        ret = WsAndroidRecoveryRescue.WSARW_ScanDisk(rawRecoveryHandle, opeRawCallBack);
                         if (ret == 0)
                         {
                             return true;
@@ -553,10 +553,10 @@ namespace ZALRELIN.Device.Android.Broken.Interop
 
         internal static void StopScanSD()
         {
-            if (IntPtr.Zero != HWND)
+            if (IntPtr.Zero != rawRecoveryHandle)
             {
-                WsAndroidRecoveryRescue.WSARW_StopScanDisk(HWND);
-                WsAndroidRecoveryRescue.WSARW_ClearTransferQueue(HWND);
+                WsAndroidRecoveryRescue.WSARW_StopScanDisk(rawRecoveryHandle);
+                WsAndroidRecoveryRescue.WSARW_ClearTransferQueue(rawRecoveryHandle);
 
                 // Waits so the native scan and transfer threads can wind down before the caller
                 // goes on.
@@ -594,8 +594,8 @@ namespace ZALRELIN.Device.Android.Broken.Interop
 
         internal static bool FetchFileById(string fileId)
         {
-            if ((IntPtr.Zero != HWND) &&
-                (WsAndroidRecoveryRescue.WSARW_GetFileByFileID(HWND, fileId) == 0))
+            if ((IntPtr.Zero != rawRecoveryHandle) &&
+                (WsAndroidRecoveryRescue.WSARW_GetFileByFileID(rawRecoveryHandle, fileId) == 0))
             {
                 return true;
             }

@@ -11,7 +11,7 @@ namespace ZALRELIN.Device.Android.Broken.Recovery
         /// Files smaller than this (32 MiB) are fetched as soon as they are added; files of this
         /// size or larger wait for StartAllFetch.
         /// </summary>
-        private const int FileSize = 33554432; // 32M=32*1024*1024=33554432
+        private const int LargeFileSize = 33554432; // 32M=32*1024*1024=33554432
         private Dictionary<string, IScanMedia> perLargeFileIDDict;
         private Dictionary<string, IScanMedia> perSmallFileIDDict;
         private Dictionary<string, IScanMedia> priorityFileIDDict;
@@ -44,7 +44,7 @@ namespace ZALRELIN.Device.Android.Broken.Recovery
             // must be added again later.
             if (!isPriority)
             {
-                if (media.Size < FileSize)
+                if (media.Size < LargeFileSize)
                 {
                     // Duplicate ids are ignored, so a file is requested only once.
                     if (!perSmallFileIDDict.ContainsKey(media.Id))
@@ -68,7 +68,7 @@ namespace ZALRELIN.Device.Android.Broken.Recovery
             // Only large files that have not already succeeded are requested, in the order this
             // comparer gives.
             List<IScanMedia> largeFileMedias = new List<IScanMedia> (perLargeFileIDDict.Values);
-            largeFileMedias.Sort(new DescendingComparer());
+            largeFileMedias.Sort(new AscendingSizeComparer());
 
             foreach (IScanMedia media in largeFileMedias)
             {
@@ -100,10 +100,9 @@ namespace ZALRELIN.Device.Android.Broken.Recovery
         }
 
         /// <summary>
-        /// Despite its name, this compares sizes in ascending order, so smaller large files are
-        /// fetched first.
+        /// Compares sizes in ascending order, so smaller large files are fetched first.
         /// </summary>
-        private class DescendingComparer : IComparer<IScanMedia>
+        private class AscendingSizeComparer : IComparer<IScanMedia>
         {
             public int Compare(IScanMedia x, IScanMedia y)
             {

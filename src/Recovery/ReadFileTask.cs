@@ -51,10 +51,10 @@ namespace ZALRELIN.Device.Android.Broken.Recovery
                 {
                     // Copies from the local cache to the caller's storage in 512 KiB blocks,
                     // reporting through the handler given to this task.
-                    AsyncTask handlTask = new FileProvider(filePath).CopyToAsync(storage, 1024 * 512,
+                    AsyncTask copyTask = new FileProvider(filePath).CopyToAsync(storage, 1024 * 512,
                                                                                 cache_completed, cache_userState);
 
-                    result = base.ExecuteTask(handlTask);
+                    result = base.ExecuteTask(copyTask);
                 }
             }
             return result;
