@@ -111,8 +111,7 @@ namespace ZALRELIN.Device.Android.Broken
 		{
 			get
 			{
-				double duration = (double)0 / 1000;
-				return duration;
+				return (double)0 / 1000;
 			}
 		}
 

@@ -92,17 +92,17 @@ namespace ZALRELIN.Device.Android.Broken
         {
             lock (this.syncRoot)
             {
-                bool go = false;
+                bool isSuccess = false;
                 if (this.syncState == SyncState.Loaded)
                 {
-                    go = true;
+                    isSuccess = true;
                 }
                 else
                 {
                     this.syncState = SyncState.Loading;
-                    go = true;
+                    isSuccess = true;
                 }
-                if (go)
+                if (isSuccess)
                 {
                     this.syncState = SyncState.Loaded;
                 }
@@ -111,7 +111,7 @@ namespace ZALRELIN.Device.Android.Broken
                     this.syncState = SyncState.Failure;
                 }
                 this.syncVersion++;
-                return go;
+                return isSuccess;
             }
         }
 

@@ -1,7 +1,6 @@
 using System;
 using ZALRELIN.Device;
 using System.IO;
-using ZALRELIN.Device;
 using System.ComponentModel;
 using ZALRELIN.Device.Android.Broken.Recovery;
 
@@ -60,7 +59,7 @@ namespace ZALRELIN.Device.Android.Broken
         /// </summary>
         void photos_ItemChanged(object sender, DataItemChangeEventArgs e)
         {
-            DataItemAction action = (DataItemAction)e.Action;
+            DataItemAction action = e.Action;
 
             if (action == DataItemAction.Add ||
                 action == DataItemAction.Remove ||
@@ -89,7 +88,7 @@ namespace ZALRELIN.Device.Android.Broken
 
 		public MediaFolderCategory Category
 		{
-			get { return (MediaFolderCategory)this.category; }
+			get { return this.category; }
 		}
 
 		public MediaFolderKind Kind

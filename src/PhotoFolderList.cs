@@ -1,7 +1,6 @@
 using ZALRELIN.Device;
 using System.IO;
 using ZALRELIN.Conversion;
-using ZALRELIN.Device;
 using ZALRELIN.Device.Android.Broken.Recovery;
 
 namespace ZALRELIN.Device.Android.Broken
@@ -75,7 +74,7 @@ namespace ZALRELIN.Device.Android.Broken
 		{
 			get 
 			{ 
-				return this.CameraFolder as IPhotoFolder;
+				return this.CameraFolder;
 			}
 		}
 
@@ -109,8 +108,7 @@ namespace ZALRELIN.Device.Android.Broken
 
 		IPhotoFolder IPhotoFolderList.Find(string path)
 		{
-			IPhotoFolder folder = Find(path) as IPhotoFolder;
-			return folder;
+			return Find(path);
 		}
 		#endregion
 		#region private members

@@ -56,7 +56,7 @@ namespace ZALRELIN.Device.Android.Broken
             {
                 IScanMedia scanMedia = null;
 
-                lock ((this.folderList.RecoveryFolder.Items.SyncRoot))
+                lock (this.folderList.RecoveryFolder.Items.SyncRoot)
                 {
                     scanMedia = this.folderList.RecoveryFolder.Items.Add(media);
                 }

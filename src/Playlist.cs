@@ -1,7 +1,6 @@
 using System;
 using ZALRELIN.Device;
 using ZALRELIN.Conversion;
-using ZALRELIN.Device;
 using System.Drawing.Imaging;
 using System.Drawing;
 using System.ComponentModel;

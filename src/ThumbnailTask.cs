@@ -50,9 +50,9 @@ namespace ZALRELIN.Device.Android.Broken
             }
             try
             {
-                using (FileStream thumbnailStream = new FileStream(this.filePath, FileMode.Open))
+                using (FileStream photoStream = new FileStream(this.filePath, FileMode.Open))
                 {
-                    var image = Image.FromStream(thumbnailStream);
+                    var image = Image.FromStream(photoStream);
                     Image.GetThumbnailImageAbort Callback = new Image.GetThumbnailImageAbort(ThumbnailCallback);
                     Image thumb = null;
                     try
@@ -68,7 +68,7 @@ namespace ZALRELIN.Device.Android.Broken
                             result = true;
                         }
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
                         if (thumb != null)
                         {
@@ -78,7 +78,7 @@ namespace ZALRELIN.Device.Android.Broken
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
             // This returns true only after the thumbnail has been written. Any exception makes the

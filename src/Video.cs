@@ -146,10 +146,10 @@ namespace ZALRELIN.Device.Android.Broken {
         /// </summary>
         public Size Resolution {
             get {
-                long velocity = 0;
-                ulong ss = 0;
+                long width = 0;
+                ulong height = 0;
 
-                return new Size((int)velocity, (int)ss);
+                return new Size((int)width, (int)height);
             }
 
         }
@@ -159,8 +159,8 @@ namespace ZALRELIN.Device.Android.Broken {
         /// seconds).
         /// </summary>
         public double Duration { get {
-                ulong its = 0;
-                return (double)(its) / 1000;
+                ulong durationMs = 0;
+                return (double)(durationMs) / 1000;
             } }
 
         #endregion
@@ -203,7 +203,7 @@ namespace ZALRELIN.Device.Android.Broken {
 
         public int Year {
             get {
-                return (int)this.Record.year;
+                return this.Record.year;
             }
             set {
                 this.Record.year = value;

@@ -41,11 +41,11 @@ namespace ZALRELIN.Device.Android.Broken
 			return null;
 		}
 
-		public VideoFolder Find(MediaFolderCategory id)
+		public VideoFolder Find(MediaFolderCategory category)
 		{
 			foreach (VideoFolder folder in this)
 			{
-				if (folder.Category == id)
+				if (folder.Category == category)
 					return folder;
 			}
 			return null;
