@@ -58,100 +58,100 @@ namespace ZALRELIN.Device.Android.Broken
 			// skips AcceptChanges for it.
 			if(node.groups != null)
 			{
-				foreach(BaseContactGroupPropertyRecord n in node.groups)
+				foreach(BaseContactGroupPropertyRecord groupRecord in node.groups)
 				{
-					groups.Add(new GroupProperty(this, n));
+					groups.Add(new GroupProperty(this, groupRecord));
 				}
 				// Without this the loaded entries would still carry an added state.
 				groups.AcceptChanges();
 			}
 			if(node.numbers != null)
 			{
-				foreach(BaseContactNormalPropertyRecord n2 in node.numbers)
+				foreach(BaseContactNormalPropertyRecord numberRecord in node.numbers)
 				{
-					numbers.Add(new NormalProperty(n2));
+					numbers.Add(new NormalProperty(numberRecord));
 					// Registers the label name with the manager under the Phone type. Emails, IMs,
 					// addresses, organizations, dates and SIPs register under their own types.
 					// Websites, nicknames and notes register no labels.
-					owner.Labels.CheckAdd(n2.name, PropertyLabelType.Phone);
+					owner.Labels.CheckAdd(numberRecord.name, PropertyLabelType.Phone);
 				}
 				numbers.AcceptChanges();
 			}
 			if(node.emails != null)
 			{
-				foreach(BaseContactNormalPropertyRecord n3 in node.emails)
+				foreach(BaseContactNormalPropertyRecord emailRecord in node.emails)
 				{
-					emails.Add(new NormalProperty(n3));
-					owner.Labels.CheckAdd(n3.name, PropertyLabelType.Email);
+					emails.Add(new NormalProperty(emailRecord));
+					owner.Labels.CheckAdd(emailRecord.name, PropertyLabelType.Email);
 				}
 				emails.AcceptChanges();
 			}
 			if(node.ims != null)
 			{
-				foreach(BaseContactIMPropertyRecord n4 in node.ims)
+				foreach(BaseContactIMPropertyRecord imRecord in node.ims)
 				{
-					ims.Add(new IMProperty(n4));
-					owner.Labels.CheckAdd(n4.name, PropertyLabelType.Im);
+					ims.Add(new IMProperty(imRecord));
+					owner.Labels.CheckAdd(imRecord.name, PropertyLabelType.Im);
 				}
 				ims.AcceptChanges();
 			}
 			if(node.address != null)
 			{
-				foreach(BaseContactAddressPropertyRecord n5 in node.address)
+				foreach(BaseContactAddressPropertyRecord addressRecord in node.address)
 				{
-					addresses.Add(new AddressProperty(n5));
-					owner.Labels.CheckAdd(n5.name, PropertyLabelType.Addr);
+					addresses.Add(new AddressProperty(addressRecord));
+					owner.Labels.CheckAdd(addressRecord.name, PropertyLabelType.Addr);
 				}
 				addresses.AcceptChanges();
 			}
 			if(node.organizations != null)
 			{
-				foreach(BaseContactOrganizationRecord n6 in node.organizations)
+				foreach(BaseContactOrganizationRecord organizationRecord in node.organizations)
 				{
-					organizations.Add(new OrganizationProperty(n6));
-					owner.Labels.CheckAdd(n6.name, PropertyLabelType.Org);
+					organizations.Add(new OrganizationProperty(organizationRecord));
+					owner.Labels.CheckAdd(organizationRecord.name, PropertyLabelType.Org);
 				}
 				organizations.AcceptChanges();
 			}
 			if(node.websites != null)
 			{
-				foreach(BaseContactNormalPropertyRecord n7 in node.websites)
+				foreach(BaseContactNormalPropertyRecord websiteRecord in node.websites)
 				{
-					websites.Add(new NormalProperty(n7));
+					websites.Add(new NormalProperty(websiteRecord));
 				}
 				websites.AcceptChanges();
 			}
 			if(node.nicknames != null)
 			{
-				foreach(BaseContactTextPropertyRecord n8 in node.nicknames)
+				foreach(BaseContactTextPropertyRecord nicknameRecord in node.nicknames)
 				{
-					nicknames.Add(new StringProperty(n8));
+					nicknames.Add(new StringProperty(nicknameRecord));
 				}
 				nicknames.AcceptChanges();
 			}
 			if(node.notes != null)
 			{
-				foreach(BaseContactTextPropertyRecord n9 in node.notes)
+				foreach(BaseContactTextPropertyRecord noteRecord in node.notes)
 				{
-					notes.Add(new StringProperty(n9));
+					notes.Add(new StringProperty(noteRecord));
 				}
 				notes.AcceptChanges();
 			}
 			if(node.dates != null)
 			{
-				foreach(BaseContactNormalPropertyRecord n10 in node.dates)
+				foreach(BaseContactNormalPropertyRecord dateRecord in node.dates)
 				{
-					dates.Add(new DateProperty(n10));
-					owner.Labels.CheckAdd(n10.name, PropertyLabelType.Date);
+					dates.Add(new DateProperty(dateRecord));
+					owner.Labels.CheckAdd(dateRecord.name, PropertyLabelType.Date);
 				}
 				dates.AcceptChanges();
 			}
 			if(node.sips != null)
 			{
-				foreach(BaseContactNormalPropertyRecord n11 in node.sips)
+				foreach(BaseContactNormalPropertyRecord sipRecord in node.sips)
 				{
-					sip.Add(new NormalProperty(n11));
-					owner.Labels.CheckAdd(n11.name, PropertyLabelType.Sip);
+					sip.Add(new NormalProperty(sipRecord));
+					owner.Labels.CheckAdd(sipRecord.name, PropertyLabelType.Sip);
 				}
 				sip.AcceptChanges();
 			}
@@ -612,8 +612,7 @@ namespace ZALRELIN.Device.Android.Broken
 			{
 				foreach(TI current in collection)
 				{
-					TI tI = (TI)((object)((ICloneable)current).Clone());
-					base.Add(tI);
+					base.Add((TI)((ICloneable)current).Clone());
 				}
 				base.AcceptChanges();
 			}
@@ -628,17 +627,17 @@ namespace ZALRELIN.Device.Android.Broken
 			{
 				// Relies on the new() constraint on T. The blank item is added to the list before
 				// it is returned.
-				T t = Activator.CreateInstance<T>();
+				T t = new T();
 				Add(t);
 				return t;
 			}
 			TI IContactPropertyList<TI>.Add()
 			{
-				return (TI)((object)this.Add());
+				return this.Add();
 			}
 			TI IContactPropertyList<TI>.Find(int id)
 			{
-				return (TI)((object)Find(id));
+				return Find(id);
 			}
 			/// <summary>
 			/// Linear search that returns the first item whose id matches, or null when none does.
@@ -651,7 +650,7 @@ namespace ZALRELIN.Device.Android.Broken
 					while(enumerator.MoveNext())
 					{
 						TI current = enumerator.Current;
-						T t = (T)((object)current);
+						T t = (T)current;
 						if(((IIntIdKeyDataItem)t).Id == id)
 						{
 							return t;
@@ -679,7 +678,7 @@ namespace ZALRELIN.Device.Android.Broken
 				{
 					while(enumerator.MoveNext())
 					{
-						T t = (T)((object)enumerator.Current);
+						T t = (T)enumerator.Current;
 						if(t.Name == name)
 						{
 							return t;
@@ -690,7 +689,7 @@ namespace ZALRELIN.Device.Android.Broken
 			}
 			public TI Add(string name)
 			{
-				TI t = (TI)((object)base.Add());
+				TI t = base.Add();
 				t.Name = name;
 				return t;
 			}
@@ -939,11 +938,11 @@ namespace ZALRELIN.Device.Android.Broken
 			{
 				get
 				{
-					return ((BaseContactPropertyRecord)Record).id;
+					return Record.id;
 				}
 				set
 				{
-					((BaseContactPropertyRecord)Record).id = value;
+					Record.id = value;
 				}
 			}
 			public int GroupId
@@ -991,29 +990,29 @@ namespace ZALRELIN.Device.Android.Broken
 			}
 			public NormalProperty(string name, string value)
 			{
-				((BaseContactNamedPropertyRecord)Record).name = name;
+				Record.name = name;
 				Record.value = value;
 			}
 			public int Id
 			{
 				get
 				{
-					return ((BaseContactPropertyRecord)Record).id;
+					return Record.id;
 				}
 				set
 				{
-					((BaseContactPropertyRecord)Record).id = value;
+					Record.id = value;
 				}
 			}
 			public string Name
 			{
 				get
 				{
-					return ((BaseContactNamedPropertyRecord)Record).name;
+					return Record.name;
 				}
 				set
 				{
-					((BaseContactNamedPropertyRecord)Record).name = value;
+					Record.name = value;
 				}
 			}
 			public string Value
@@ -1031,11 +1030,11 @@ namespace ZALRELIN.Device.Android.Broken
 			{
 				get
 				{
-					return ((BaseContactPropertyRecord)Record).primary;
+					return Record.primary;
 				}
 				set
 				{
-					((BaseContactPropertyRecord)Record).primary = value;
+					Record.primary = value;
 				}
 			}
 		}
@@ -1056,29 +1055,29 @@ namespace ZALRELIN.Device.Android.Broken
 			}
 			public IMProperty(string name, string value)
 			{
-				((BaseContactNamedPropertyRecord)Record).name = name;
-				((BaseContactNormalPropertyRecord)Record).value = value;
+				Record.name = name;
+				Record.value = value;
 			}
 			public int Id
 			{
 				get
 				{
-					return ((BaseContactPropertyRecord)Record).id;
+					return Record.id;
 				}
 				set
 				{
-					((BaseContactPropertyRecord)Record).id = value;
+					Record.id = value;
 				}
 			}
 			public string Name
 			{
 				get
 				{
-					return ((BaseContactNamedPropertyRecord)Record).name;
+					return Record.name;
 				}
 				set
 				{
-					((BaseContactNamedPropertyRecord)Record).name = value;
+					Record.name = value;
 				}
 			}
 			public string ServiceProvider
@@ -1096,22 +1095,22 @@ namespace ZALRELIN.Device.Android.Broken
 			{
 				get
 				{
-					return ((BaseContactNormalPropertyRecord)Record).value;
+					return Record.value;
 				}
 				set
 				{
-					((BaseContactNormalPropertyRecord)Record).value = value;
+					Record.value = value;
 				}
 			}
 			public int Primary
 			{
 				get
 				{
-					return ((BaseContactPropertyRecord)Record).primary;
+					return Record.primary;
 				}
 				set
 				{
-					((BaseContactPropertyRecord)Record).primary = value;
+					Record.primary = value;
 				}
 			}
 		}
@@ -1138,11 +1137,11 @@ namespace ZALRELIN.Device.Android.Broken
 			{
 				get
 				{
-					return ((BaseContactPropertyRecord)Record).id;
+					return Record.id;
 				}
 				set
 				{
-					((BaseContactPropertyRecord)Record).id = value;
+					Record.id = value;
 				}
 			}
 			public string Value
@@ -1168,7 +1167,7 @@ namespace ZALRELIN.Device.Android.Broken
 			}
 			public AddressProperty(string name)
 			{
-				((BaseContactNamedPropertyRecord)Record).name = name;
+				Record.name = name;
 			}
 			public virtual object Clone()
 			{
@@ -1203,22 +1202,22 @@ namespace ZALRELIN.Device.Android.Broken
 			{
 				get
 				{
-					return ((BaseContactPropertyRecord)Record).id;
+					return Record.id;
 				}
 				set
 				{
-					((BaseContactPropertyRecord)Record).id = value;
+					Record.id = value;
 				}
 			}
 			public string Name
 			{
 				get
 				{
-					return ((BaseContactNamedPropertyRecord)Record).name;
+					return Record.name;
 				}
 				set
 				{
-					((BaseContactNamedPropertyRecord)Record).name = value;
+					Record.name = value;
 				}
 			}
 			/// <summary>
@@ -1228,11 +1227,11 @@ namespace ZALRELIN.Device.Android.Broken
 			{
 				get
 				{
-					return ((BaseContactNormalPropertyRecord)Record).value;
+					return Record.value;
 				}
 				set
 				{
-					((BaseContactNormalPropertyRecord)Record).value = value;
+					Record.value = value;
 				}
 			}
 			public string Country
@@ -1347,7 +1346,7 @@ namespace ZALRELIN.Device.Android.Broken
 			}
 			public OrganizationProperty(string name, string company, string title)
 			{
-				((BaseContactNamedPropertyRecord)Record).name = name;
+				Record.name = name;
 				Record.company = company;
 				Record.title = title;
 			}
@@ -1365,22 +1364,22 @@ namespace ZALRELIN.Device.Android.Broken
 			{
 				get
 				{
-					return ((BaseContactPropertyRecord)Record).id;
+					return Record.id;
 				}
 				set
 				{
-					((BaseContactPropertyRecord)Record).id = value;
+					Record.id = value;
 				}
 			}
 			public string Name
 			{
 				get
 				{
-					return ((BaseContactNamedPropertyRecord)Record).name;
+					return Record.name;
 				}
 				set
 				{
-					((BaseContactNamedPropertyRecord)Record).name = value;
+					Record.name = value;
 				}
 			}
 			public string Department

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using ZALRELIN.Common;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Android.Broken.Interop;
@@ -102,12 +101,12 @@ namespace ZALRELIN.Device.Android.Broken
                     //先读账号表
                     try
                     {
-                        foreach (BaseAccountRecord draccount in dbContact.GetAccounts())
+                        foreach (BaseAccountRecord accountRecord in dbContact.GetAccounts())
                         {
-                            if (Accounts.Find(draccount.name) == null)
+                            if (Accounts.Find(accountRecord.name) == null)
                             {
-                                ContactAccount account = new ContactAccount(draccount);
-                                ((List<IContactAccount>)this.Accounts).Add(account);
+                                ContactAccount account = new ContactAccount(accountRecord);
+                                this.Accounts.Add(account);
                             }
                         }
                     }

@@ -123,7 +123,7 @@ namespace ZALRELIN.Device.Android.Broken
                 {
                     // Type and kind are matched when any flag overlaps, unlike the id lookups,
                     // which need an exact type.
-                    if (((label.LabelType & type) != 0) && ((label.Kind & kind) != (PropertyLabelKind)0) && (string.Compare(name, label.LabelName, true) == 0))
+                    if (((label.LabelType & type) != 0) && ((label.Kind & kind) != 0) && (string.Compare(name, label.LabelName, true) == 0))
                     {
                         return label;
                     }
@@ -177,14 +177,14 @@ namespace ZALRELIN.Device.Android.Broken
         public IContactPropertyLabel[] GetLabels(PropertyLabelType type)
         {
             List<IContactPropertyLabel> list = new List<IContactPropertyLabel>();
-            string strB = string.Empty;
+            string previousName = string.Empty;
             lock (this.SyncLock)
             {
                 foreach (IContactPropertyLabel label in this)
                 {
-                    if (((label.LabelType & type) == type) && (label.Name != strB))
+                    if (((label.LabelType & type) == type) && (label.Name != previousName))
                     {
-                        strB = label.Name;
+                        previousName = label.Name;
                         list.Add(label);
                     }
                 }
