@@ -5,7 +5,7 @@ using ZALRELIN.Device.Connection;
 
 namespace ZALRELIN.Device.Android.Broken.Tests
 {
-    // Job 5: contacts from the phone's contacts2.db.
+    // Contacts from the phone's contacts2.db.
     public class ContactTests
     {
         internal const string Contacts2 = "/data/data/com.android.providers.contacts/databases/contacts2.db";

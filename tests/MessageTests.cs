@@ -6,7 +6,7 @@ using ZALRELIN.Device;
 
 namespace ZALRELIN.Device.Android.Broken.Tests
 {
-    // Jobs 6 (call log), 7 (SMS/MMS) and 8 (WhatsApp).
+    // The call log, SMS/MMS and WhatsApp.
     public class MessageTests
     {
         const string CallLog = "/data/data/com.android.providers.contacts/databases/calllog.db";
