@@ -29,8 +29,8 @@ namespace ZALRELIN.Device.Android.Broken.Interop
         /// </summary>
         public static IntPtr rawRecoveryHandle = IntPtr.Zero;
         /// <summary>
-        /// Guards the init and uninit of rawRecoveryHandle so two threads cannot both open a raw recovery
-        /// handle.
+        /// Guards the init and uninit of rawRecoveryHandle so two threads cannot both open a raw
+        /// recovery handle.
         /// </summary>
         static object lockhandle = new object();
         static IntPtr FactoryModeHandler = IntPtr.Zero;
