@@ -53,7 +53,7 @@ namespace ZALRELIN.Device.Android.Broken
             {
                 return true;
             }
-            bool rlt = false;
+            bool result = false;
             syncState = SyncState.Working;
             // Cleared before the pulled databases are checked, so a failed load leaves the list
             // empty.
@@ -61,17 +61,16 @@ namespace ZALRELIN.Device.Android.Broken
             GetPhoneDBTask getDBTask = owner.Device.LoadPhoneDBtask;
             if (!getDBTask.IsSuccessCompleted)
             {
-                rlt = task.ExecuteTask(getDBTask);
+                result = task.ExecuteTask(getDBTask);
             }
             else
             {
-                rlt = true;
+                result = true;
             }
-            if (rlt)
+            if (result)
             {
-                AsyncTask asyncTask = owner.Device.GetScanDBTask(DBScanType.CallLog);                
-                rlt = task.ExecuteTask(asyncTask);
-                if (rlt)
+                result = task.ExecuteTask(owner.Device.GetScanDBTask(DBScanType.CallLog));
+                if (result)
                 {
                     try
                     {
@@ -81,18 +80,18 @@ namespace ZALRELIN.Device.Android.Broken
                     }
                     catch (Exception)
                     {
-                        rlt = false;
+                        result = false;
                     }
                     finally
                     {
-                        if (rlt)
+                        if (result)
                         {
                             syncState = SyncState.Completed;
                         }
                     }
                 }
             }
-            return rlt;
+            return result;
         }
 
         /// <summary>

@@ -19,10 +19,10 @@ namespace ZALRELIN.Device.Android.Broken
         }
         private void OnCallInNotification(CallInEventArgs e)
         {
-            CallInEventHandler ev = CallInNotification;
-            if (ev != null)
+            CallInEventHandler handler = CallInNotification;
+            if (handler != null)
             {
-                ev(this, e);
+                handler(this, e);
             }
         }
 

@@ -17,7 +17,7 @@ namespace ZALRELIN.Device.Android.Broken
 		private NormalPropertyList emails;
 		private NormalPropertyList numbers;
 		private IMPropertyList ims;
-		private NormalPropertyList sip;
+		private NormalPropertyList sips;
 		private AddressPropertyList addresses;
 		private OrganizationPropertyList organizations;
 		private DatePropertyList dates;
@@ -35,7 +35,7 @@ namespace ZALRELIN.Device.Android.Broken
 			emails = new NormalPropertyList();
 			numbers = new NormalPropertyList();
 			ims = new IMPropertyList();
-			sip = new NormalPropertyList();
+			sips = new NormalPropertyList();
 			addresses = new AddressPropertyList();
 			organizations = new OrganizationPropertyList();
 			websites = new NormalPropertyList();
@@ -150,10 +150,10 @@ namespace ZALRELIN.Device.Android.Broken
 			{
 				foreach(BaseContactNormalPropertyRecord sipRecord in node.sips)
 				{
-					sip.Add(new NormalProperty(sipRecord));
+					sips.Add(new NormalProperty(sipRecord));
 					owner.Labels.CheckAdd(sipRecord.name, PropertyLabelType.Sip);
 				}
-				sip.AcceptChanges();
+				sips.AcceptChanges();
 			}
 		}
 		/// <summary>
@@ -166,7 +166,7 @@ namespace ZALRELIN.Device.Android.Broken
 			emails.ItemChanged += new DataItemChangeEventHandler(SubItemChanged);
 			numbers.ItemChanged += new DataItemChangeEventHandler(SubItemChanged);
 			ims.ItemChanged += new DataItemChangeEventHandler(SubItemChanged);
-			sip.ItemChanged += new DataItemChangeEventHandler(SubItemChanged);
+			sips.ItemChanged += new DataItemChangeEventHandler(SubItemChanged);
 			addresses.ItemChanged += new DataItemChangeEventHandler(SubItemChanged);
 			organizations.ItemChanged += new DataItemChangeEventHandler(SubItemChanged);
 			websites.ItemChanged += new DataItemChangeEventHandler(SubItemChanged);
@@ -208,7 +208,7 @@ namespace ZALRELIN.Device.Android.Broken
 			contact.nicknames = new StringPropertyList(nicknames);
 			contact.notes = new StringPropertyList(notes);
 			contact.dates = new DatePropertyList(dates);
-			contact.sip = new NormalPropertyList(sip);
+			contact.sips = new NormalPropertyList(sips);
 			// The lists assigned above are new objects, so their change events have to be hooked
 			// again.
 			contact.HookSubChanged();
@@ -519,7 +519,7 @@ namespace ZALRELIN.Device.Android.Broken
 		{
 			get
 			{
-				return sip;
+				return sips;
 			}
 		}
 		internal class ContactRecord : DataRecord
@@ -551,8 +551,7 @@ namespace ZALRELIN.Device.Android.Broken
 			/// </summary>
 			public ContactRecord()
 			{
-				Random random = new Random(Guid.NewGuid().GetHashCode());
-				this.id = random.Next();
+				this.id = new Random(Guid.NewGuid().GetHashCode()).Next();
 			}
 			/// <summary>
 			/// Copies the node's fields into this record. The id and the recovered flag come from
@@ -587,7 +586,7 @@ namespace ZALRELIN.Device.Android.Broken
 			}
 			public override object Clone()
 			{
-				return (ContactRecord)base.Clone();
+				return base.Clone();
 			}
 		}
 		/// <summary>
@@ -627,9 +626,9 @@ namespace ZALRELIN.Device.Android.Broken
 			{
 				// Relies on the new() constraint on T. The blank item is added to the list before
 				// it is returned.
-				T t = new T();
-				Add(t);
-				return t;
+				T item = new T();
+				Add(item);
+				return item;
 			}
 			TI IContactPropertyList<TI>.Add()
 			{
@@ -649,11 +648,10 @@ namespace ZALRELIN.Device.Android.Broken
 				{
 					while(enumerator.MoveNext())
 					{
-						TI current = enumerator.Current;
-						T t = (T)current;
-						if(((IIntIdKeyDataItem)t).Id == id)
+						T item = (T)enumerator.Current;
+						if(((IIntIdKeyDataItem)item).Id == id)
 						{
-							return t;
+							return item;
 						}
 					}
 				}
@@ -678,10 +676,10 @@ namespace ZALRELIN.Device.Android.Broken
 				{
 					while(enumerator.MoveNext())
 					{
-						T t = (T)enumerator.Current;
-						if(t.Name == name)
+						T item = (T)enumerator.Current;
+						if(item.Name == name)
 						{
-							return t;
+							return item;
 						}
 					}
 				}
@@ -689,9 +687,9 @@ namespace ZALRELIN.Device.Android.Broken
 			}
 			public TI Add(string name)
 			{
-				TI t = base.Add();
-				t.Name = name;
-				return t;
+				TI item = base.Add();
+				item.Name = name;
+				return item;
 			}
 			/// <summary>
 			/// The label id is stored as its decimal text, so label 2 gives the name "2".
@@ -723,9 +721,9 @@ namespace ZALRELIN.Device.Android.Broken
 			/// </summary>
 			public TI Add(string name, string value)
 			{
-				TI t = Add(name);
-				t.Value = value;
-				return t;
+				TI item = Add(name);
+				item.Value = value;
+				return item;
 			}
 			public TI Add(int labelId, string value)
 			{
@@ -759,8 +757,7 @@ namespace ZALRELIN.Device.Android.Broken
 				{
 					while(enumerator.MoveNext())
 					{
-						IContactGroupProperty current = enumerator.Current;
-						if(((GroupProperty)current).GroupId == groupid)
+						if(enumerator.Current.GroupId == groupid)
 						{
 							return true;
 						}
@@ -807,10 +804,10 @@ namespace ZALRELIN.Device.Android.Broken
 			}
 			public void UpdateId(int oldid, int newid)
 			{
-				IMProperty iMProperty = Find(oldid);
-				if(iMProperty != null)
+				IMProperty imProperty = Find(oldid);
+				if(imProperty != null)
 				{
-					iMProperty.Id = newid;
+					imProperty.Id = newid;
 				}
 			}
 		}
@@ -1049,9 +1046,9 @@ namespace ZALRELIN.Device.Android.Broken
 			}
 			public virtual object Clone()
 			{
-				IMProperty iMProperty = (IMProperty)base.MemberwiseClone();
-				iMProperty.Record = Record;
-				return iMProperty;
+				IMProperty imProperty = (IMProperty)base.MemberwiseClone();
+				imProperty.Record = Record;
+				return imProperty;
 			}
 			public IMProperty(string name, string value)
 			{
@@ -1478,8 +1475,7 @@ namespace ZALRELIN.Device.Android.Broken
 				public bool primary;
 				public DateRecord()
 				{
-					Random random = new Random(Guid.NewGuid().GetHashCode());
-					this.id = random.Next();
+					this.id = new Random(Guid.NewGuid().GetHashCode()).Next();
 				}
 				/// <summary>
 				/// Converts the node's text value into a UTC DateTime. A non-zero primary value

@@ -30,8 +30,7 @@ namespace ZALRELIN.Device.Android.Broken
 			/// </summary>
 			public GroupRecord()
 			{
-				Random ran = new Random(Guid.NewGuid().GetHashCode());
-				id = ran.Next();
+				id = new Random(Guid.NewGuid().GetHashCode()).Next();
 			}
 		}
 
@@ -71,20 +70,20 @@ namespace ZALRELIN.Device.Android.Broken
 		{
 			get
 			{
-				int gid = this.Id;
-				List<IContact> resList = new List<IContact>();
+				int groupId = this.Id;
+				List<IContact> members = new List<IContact>();
 				foreach (Contact contact in owner.Contacts)
 				{
-					foreach (IContactGroupProperty grp in contact.Groups)
+					foreach (IContactGroupProperty groupProperty in contact.Groups)
 					{
-						if (grp.GroupId == gid)
+						if (groupProperty.GroupId == groupId)
 						{
-							resList.Add(contact);
+							members.Add(contact);
 							break;
 						}
 					}
 				}
-				return resList;
+				return members;
 			}
 		}
 

@@ -47,7 +47,7 @@ namespace ZALRELIN.Device.Android.Broken
             {
                 return true;
             }
-            bool rlt = false;
+            bool result = false;
             // Set to Working only after the Completed check, so a finished load is never repeated.
             syncState = SyncState.Working;
             accounts.Clear();
@@ -57,17 +57,16 @@ namespace ZALRELIN.Device.Android.Broken
             GetPhoneDBTask getDBTask = device.LoadPhoneDBtask;
             if (!getDBTask.IsSuccessCompleted)
             {
-                rlt = task.ExecuteTask(getDBTask);
+                result = task.ExecuteTask(getDBTask);
             }
             else
             {
-                rlt = true;
+                result = true;
             }
-            if (rlt)
+            if (result)
             {
-                AsyncTask asyncTask = device.GetScanDBTask(DBScanType.Contact);
-                rlt = task.ExecuteTask(asyncTask);
-                if (rlt)
+                result = task.ExecuteTask(device.GetScanDBTask(DBScanType.Contact));
+                if (result)
                 {
                     try
                     {
@@ -77,18 +76,18 @@ namespace ZALRELIN.Device.Android.Broken
                     }
                     catch (Exception)
                     {
-                        rlt = false;
+                        result = false;
                     }
                     finally
                     {
-                        if (rlt)
+                        if (result)
                         {
                             syncState = SyncState.Completed;
                         }
                     }
                 }
             }
-            return rlt;
+            return result;
         }
 
 
@@ -105,8 +104,7 @@ namespace ZALRELIN.Device.Android.Broken
                         {
                             if (Accounts.Find(accountRecord.name) == null)
                             {
-                                ContactAccount account = new ContactAccount(accountRecord);
-                                this.Accounts.Add(account);
+                                Accounts.Add(new ContactAccount(accountRecord));
                             }
                         }
                     }
@@ -121,20 +119,20 @@ namespace ZALRELIN.Device.Android.Broken
                         // with live contacts. Live records are matched by id.
                         if (record.IsRecovered)
                         {
-                            Contact con = new Contact(this, record);
-                            if (!Contacts.Find(con))
+                            Contact contact = new Contact(this, record);
+                            if (!Contacts.Find(contact))
                             {
-                                Contacts.ListAdd(con);
-                                con.AcceptChanges();
+                                Contacts.ListAdd(contact);
+                                contact.AcceptChanges();
                             }
                         }
                         else
                         {
                             if (Contacts.Find(record.id) == null)
                             {
-                                Contact con = new Contact(this, record);
-                                Contacts.ListAdd(con);
-                                con.AcceptChanges();
+                                Contact contact = new Contact(this, record);
+                                Contacts.ListAdd(contact);
+                                contact.AcceptChanges();
                             }
                         }
 
