@@ -45,11 +45,11 @@ namespace ZALRELIN.Device.Android.Broken
 			Stream thumImgStream = null;
 			try
 			{
-				thumImgStream = this.Open(ZALRELIN.Device.FileStreamAccess.Read, FileOptions.RandomAccess);
+				thumImgStream = this.Open(FileStreamAccess.Read, FileOptions.RandomAccess);
 				// The image is decoded from a memory copy so the device stream can be closed
 				// before the Image is returned.
 				var ms = new MemoryStream();
-				System.IO.StreamHelper.CopyTo(thumImgStream, ms);
+				StreamHelper.CopyTo(thumImgStream, ms);
 				ms.Position = 0;
 
 				return System.Drawing.Image.FromStream(ms);
@@ -246,7 +246,7 @@ namespace ZALRELIN.Device.Android.Broken
 			internal set { this.Record.fileSize = value; }
 		}
 
-		/*This smsthread time not the attachment's time*/
+		/*The sms item's time, not the attachment's own time*/
 		public DateTime AddedTime
 		{
 			get { return this.smsItem.Time; }

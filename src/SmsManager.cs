@@ -584,10 +584,7 @@ namespace ZALRELIN.Device.Android.Broken
             syncState = SyncState.Saving;
 
             // Sorting is the only work done here. The state stays Saving and no task is returned.
-            ListSort(delegate(SmsItem a, SmsItem b)
-            {
-                return TimeComparer(a, b);
-            });
+            ListSort(TimeComparer);
             return null;
         }
 
@@ -653,8 +650,8 @@ namespace ZALRELIN.Device.Android.Broken
         }
 
         /// <summary>
-        /// New items are queued and stamped with the current time. The id-0 form of this call adds
-        /// to the inbox.
+        /// New items are queued and stamped with the current time. The form without a type adds to
+        /// the inbox.
         /// </summary>
         public SmsItem Add(SmsType smsType, string number, string body)
         {
@@ -774,25 +771,25 @@ namespace ZALRELIN.Device.Android.Broken
                     this.smstype = SmsType.Mms;
 
                     StringBuilder sb = new StringBuilder();
-                    foreach (AndroidSmsRecord.parttable pt in node.parts)
+                    foreach (AndroidSmsRecord.parttable part in node.parts)
                     {
                         // SMIL layout parts are neither attachments nor body text, so they are
                         // skipped.
-                        if (string.Equals(pt.ct, "application/smil", StringComparison.OrdinalIgnoreCase))
+                        if (string.Equals(part.ct, "application/smil", StringComparison.OrdinalIgnoreCase))
                         {
                             continue;
                         }
 
-                        Attachment attachment = new Attachment(smsItem, pt);
+                        Attachment attachment = new Attachment(smsItem, part);
                         // The size from the PDU belongs to the whole message, so it is given to
                         // the attachment only when there is a single part.
                         if (node.pdu != null && node.parts.Length == 1)
                         {
                             attachment.Size = node.pdu.m_size;
                         }
-                        if (pt.ct == "text/plain" && !string.IsNullOrEmpty(pt.text))
+                        if (part.ct == "text/plain" && !string.IsNullOrEmpty(part.text))
                         {
-                            sb.Append(pt.text);
+                            sb.Append(part.text);
                         }
                         else
                         {
@@ -1046,7 +1043,7 @@ namespace ZALRELIN.Device.Android.Broken
         #endregion
 
         SMSManager owner;
-        SmsItemList sms;
+        SmsItemList items;
         bool isAllThread = false;
         IAsyncTask saveTask;
 
@@ -1054,7 +1051,7 @@ namespace ZALRELIN.Device.Android.Broken
             : base()
         {
             this.owner = owner;
-            sms = new SmsItemList(this);
+            items = new SmsItemList(this);
             // An id of 0 asks for a new id from the shared counter; any other id is kept as given.
             if (id == 0)
             {
@@ -1068,7 +1065,7 @@ namespace ZALRELIN.Device.Android.Broken
         internal SmsThread(SMSManager owner, BaseSmsThreadRecord node)
         {
             this.owner = owner;
-            sms = new SmsItemList(this);
+            items = new SmsItemList(this);
             Record.FromNode(node);
 
             if (node.id > owner.maxId)
@@ -1089,7 +1086,7 @@ namespace ZALRELIN.Device.Android.Broken
         {
             this.owner = owner;
             this.isAllThread = isAllThread;
-            sms = new SmsItemList(this);
+            items = new SmsItemList(this);
             if (id == 0)
             {
                 id = ++this.owner.maxId;
@@ -1156,15 +1153,15 @@ namespace ZALRELIN.Device.Android.Broken
 
         public SmsItemList Items
         {
-            get { return sms; }
+            get { return items; }
         }
         ISmsItemList ISmsThread.Items
         {
-            get { return sms; }
+            get { return items; }
         }
         IMsgItemList IMsgThread.Items
         {
-            get { return sms; }
+            get { return items; }
         }
 
         public bool IsAllThread

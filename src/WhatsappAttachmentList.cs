@@ -11,16 +11,16 @@ namespace ZALRELIN.Device.Android.Broken {
         public WhatsappAttachmentList(WhatsappMsgItem owner) {
             this.owner = owner;
         }
-        #region ISmsAttachmentList 成员
+        #region IAttachmentList 成员
 
         IAttachment IAttachmentList.Add(string title, string fileName, string mimeType, MediaType mediaType) {
             return this.Add(title, fileName, mimeType, mediaType);
         }
 
         public WhatsappAttachment Add(string title, string fileName, string mimeType, MediaType mediaType) {
-            WhatsappAttachment ret = new WhatsappAttachment(this.owner, title, fileName, mimeType, mediaType);
-            this.Add(ret);
-            return ret;
+            WhatsappAttachment attachment = new WhatsappAttachment(this.owner, title, fileName, mimeType, mediaType);
+            this.Add(attachment);
+            return attachment;
         }
 
         #endregion

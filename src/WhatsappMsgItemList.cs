@@ -51,10 +51,10 @@ namespace ZALRELIN.Device.Android.Broken {
         /// The new message id is one above the manager's highest seen, shared across all threads.
         /// </summary>
         public IMsgItem Add(string number, string body) {
-            WhatsappMsgItem ret = new WhatsappMsgItem(owner, number, body);
-            ret.Id = ++owner.Owner.maxMsgId;
-            this.Add(ret);
-            return ret;
+            WhatsappMsgItem item = new WhatsappMsgItem(owner, number, body);
+            item.Id = ++owner.Owner.maxMsgId;
+            this.Add(item);
+            return item;
         }
 
         public override MobileSyncMethods SupportSyncMethods {

@@ -20,32 +20,31 @@ namespace ZALRELIN.Device.Android.Broken {
         /// a successful parse.
         /// </summary>
         protected override bool OnWayLoad(AsyncTask task, MobileResLoadWay loadWay) {
-            bool ret = false;
-            GetPhoneDBTask phonedb = this.owner.Device.LoadPhoneDBtask;
-            if (!phonedb.IsSuccessCompleted) {
-                ret = task.ExecuteTask(phonedb);
+            bool result = false;
+            GetPhoneDBTask phoneDBTask = this.owner.Device.LoadPhoneDBtask;
+            if (!phoneDBTask.IsSuccessCompleted) {
+                result = task.ExecuteTask(phoneDBTask);
             }
             else {
-                ret = true;
+                result = true;
             }
-            if (ret) {
-                AsyncTask scanner = this.owner.Device.GetScanDBTask(DBScanType.WhatsApp);
-                ret = task.ExecuteTask(scanner);
-                if (ret) {
+            if (result) {
+                result = task.ExecuteTask(this.owner.Device.GetScanDBTask(DBScanType.WhatsApp));
+                if (result) {
                     try {
                         this.ParseDB(task);
                     }
                     catch (Exception) {
-                        ret = false;
+                        result = false;
                     }
                     finally {
-                        if (ret) {
+                        if (result) {
                             this.syncState = SyncState.Complete;
                         }
                     }
                 }
             }
-            return ret;
+            return result;
         }
 
         /// <summary>
@@ -141,12 +140,12 @@ namespace ZALRELIN.Device.Android.Broken {
         /// parsed the next one gets 8.
         /// </summary>
         public IMsgThread Add(string[] numbers, DateTime lastTime) {
-            WhatsappThread ret = new WhatsappThread(this.owner);
-            ret.Id = ++this.owner.maxThreadId;
-            ret.Record.numberInfos.Add(numbers);
-            ret.Time = lastTime;
-            this.ListAdd(ret);
-            return ret;
+            WhatsappThread thread = new WhatsappThread(this.owner);
+            thread.Id = ++this.owner.maxThreadId;
+            thread.Record.numberInfos.Add(numbers);
+            thread.Time = lastTime;
+            this.ListAdd(thread);
+            return thread;
         }
 
         #endregion
@@ -160,7 +159,7 @@ namespace ZALRELIN.Device.Android.Broken {
 
         #endregion
 
-        #region IMobileList<IWhatsappThread> Member
+        #region IMobileList<IMsgThread> Member
 
         bool IMobileList<IMsgThread>.Remove(IMsgThread item) {
             return base.Remove(item);

@@ -60,16 +60,16 @@ namespace ZALRELIN.Device.Android.Broken.Recovery
                 Loger.Trace("GetPhoneDBTask " + e.ToString());
             }
 
-            string callDBPath = System.IO.Path.Combine(dbSavePath, "CallLog");         
-            string waDBPath = System.IO.Path.Combine(dbSavePath, "WhatsApp");           
-            string contactPath = System.IO.Path.Combine(dbSavePath, "Contact");
+            string callDBPath = Path.Combine(dbSavePath, "CallLog");         
+            string waDBPath = Path.Combine(dbSavePath, "WhatsApp");           
+            string contactPath = Path.Combine(dbSavePath, "Contact");
 
             // The subfolders are created before the native pull so that it and the later copies
             // have somewhere to write.
-            System.IO.Directory.CreateDirectory(contactPath);
-            System.IO.Directory.CreateDirectory(Path.Combine(dbSavePath, "SMS"));
-            System.IO.Directory.CreateDirectory(waDBPath);
-            System.IO.Directory.CreateDirectory(callDBPath);
+            Directory.CreateDirectory(contactPath);
+            Directory.CreateDirectory(Path.Combine(dbSavePath, "SMS"));
+            Directory.CreateDirectory(waDBPath);
+            Directory.CreateDirectory(callDBPath);
 
             string serial = device.DeviceInfo.SerialNumber;
             // Call-log and WhatsApp pulls run only if the native database pull succeeds. Their own
@@ -164,7 +164,7 @@ namespace ZALRELIN.Device.Android.Broken.Recovery
                         // error is only logged.
                         string copyTarget = Directory.Exists(dstPath) ? Path.Combine(dstPath, Path.GetFileName(srcPath)) : dstPath;
                         File.Copy(srcPath, copyTarget);
-                        Trace.WriteLine(string.Format("End Copy from PC"));
+                        Trace.WriteLine("End Copy from PC");
                     }
                 }
             }

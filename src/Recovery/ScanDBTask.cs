@@ -22,17 +22,12 @@ namespace ZALRELIN.Device.Android.Broken.Recovery
 
         protected override bool OnWork(object workUserState)
         {
-            string folder = FolderName(scanType);
+            // The folder GetPhoneDBTask pulls into is named after the scan type.
+            string folder = scanType.ToString();
             progressCallback = new ScanProgressCallback(OnProgress);
             int ret = InteropBroken.StartWSDBNormalScan(Path.Combine(device.DBCacheResourcePath, folder),
                 Path.Combine(device.ScanResultDBPath, folder), scanType, progressCallback);
             return ret == (int)DBRecoveryError.SUCCESS;
-        }
-
-        /// <summary>The folders GetPhoneDBTask pulls into.</summary>
-        static string FolderName(DBScanType scanType)
-        {
-            return scanType == DBScanType.CallLog ? "CallLog" : scanType.ToString();
         }
 
         int OnProgress(DBCallbackType callbackType, DBScanType type, int current, int total)
