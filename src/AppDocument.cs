@@ -83,24 +83,24 @@ namespace ZALRELIN.Device.Android.Broken
         object syncRoot = new object();
         /// <summary>
         /// The list itself is filled through AddScanMedia, so this worker only moves the state to
-        /// Completed under the lock. As the code stands, both branches set res to true, so the
+        /// Completed under the lock. As the code stands, both branches set result to true, so the
         /// result is always Completed.
         /// </summary>
         bool OnLoadWorker(AsyncTask task, object userState)
         {
-            bool res = false;
+            bool result = false;
             lock (syncRoot)
             {
                 if (syncState != SyncState.Completed)
                 {
                     syncState = SyncState.Syncing;
 
-                    res = true;
+                    result = true;
                 }
                 else
-                    res = true;
+                    result = true;
 
-                if (res)
+                if (result)
                     syncState = SyncState.Completed;
                 else
                     syncState = SyncState.Faulted;

@@ -50,8 +50,7 @@ namespace ZALRELIN.Device.Android.Broken
 
         protected override bool OnLoad(AsyncTask task, object userState)
         {
-            AsyncTask childTask = documents.GetLoadTask(null, null);
-            return task.ExecuteTask(childTask);
+            return task.ExecuteTask(documents.GetLoadTask(null, null));
         }
 
         public BrokenDevice Device

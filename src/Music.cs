@@ -111,7 +111,7 @@ namespace ZALRELIN.Device.Android.Broken
 		{
 			get
 			{
-				return (double)0 / 1000;
+				return 0;
 			}
 		}
 

@@ -37,9 +37,9 @@ namespace ZALRELIN.Device.Android.Broken
         {
             lock (this.musicList.SyncRoot)
             {
-                IScanMedia oRes = this.musicList.Add(media);
-                this.OnContentItemCommited(new DataItemCommitEventArgs(oRes as Music, DataItemState.Online));
-                return oRes;
+                IScanMedia scanMedia = this.musicList.Add(media);
+                this.OnContentItemCommited(new DataItemCommitEventArgs(scanMedia as Music, DataItemState.Online));
+                return scanMedia;
             }
         }
 
@@ -77,10 +77,10 @@ namespace ZALRELIN.Device.Android.Broken
 
         private void OnContentItemCommited(DataItemCommitEventArgs e)
         {
-            DataItemCommitEventHandler contentItemCommited = this.ContentItemCommited;
-            if (contentItemCommited != null)
+            DataItemCommitEventHandler handler = this.ContentItemCommited;
+            if (handler != null)
             {
-                contentItemCommited(this, e);
+                handler(this, e);
             }
         }
 
@@ -117,7 +117,7 @@ namespace ZALRELIN.Device.Android.Broken
 
         /// <summary>
         /// For sync and backup an already loaded manager finishes at once with a completed task.
-        /// Any other purpose throws.
+        /// ClearAll goes to ClearAll, and any other purpose throws.
         /// </summary>
         public IAsyncTask PrepareSave(PurposeOfPrepareSave purpose, SyncCompletedHandler completed, object userState)
         {

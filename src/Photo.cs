@@ -42,9 +42,9 @@ namespace ZALRELIN.Device.Android.Broken
         private string downloadId;
         private DownloadStateType downloadState;
 
-        public Photo(PhotoFolder folder, PhotoType Type)
+        public Photo(PhotoFolder folder, PhotoType photoType)
 		{
-            photoType = Type;
+            this.photoType = photoType;
 			this.folder = folder;
 			Record = new PhotoRecord();
 		}
@@ -308,9 +308,7 @@ namespace ZALRELIN.Device.Android.Broken
 		{
 			get
 			{
-                long width = 0;
-                ulong height=0;
-				return new Size((int)width, (int)height);
+				return new Size(0, 0);
 			}
 		}
         /// <summary>

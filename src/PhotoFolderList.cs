@@ -41,13 +41,10 @@ namespace ZALRELIN.Device.Android.Broken
 		{
 			get
 			{
-				// The "as" cast assumes every entry is a PhotoFolder. Any other entry would give a
-				// NullReferenceException.
-				foreach (IPhotoFolder folder in this)
+				foreach (PhotoFolder folder in this)
 				{
-                    PhotoFolder res = folder as PhotoFolder;
-					if (res.Category == MediaFolderCategory.Camera)
-						return res;
+					if (folder.Category == MediaFolderCategory.Camera)
+						return folder;
 				}
 				return null;
 			}
@@ -85,11 +82,10 @@ namespace ZALRELIN.Device.Android.Broken
 		{
 			get
 			{
-				foreach (IPhotoFolder folder in this)
+				foreach (PhotoFolder folder in this)
 				{
-                    PhotoFolder res = folder as PhotoFolder;
-					if (res.Category == MediaFolderCategory.Library)
-						return res;
+					if (folder.Category == MediaFolderCategory.Library)
+						return folder;
 				}
 				return null;
 			}
@@ -97,11 +93,10 @@ namespace ZALRELIN.Device.Android.Broken
 
 		public PhotoFolder Find(string path)
 		{
-			foreach (IPhotoFolder folder in this)
+			foreach (PhotoFolder folder in this)
 			{
-                PhotoFolder res = folder as PhotoFolder;
-                if (string.Compare(res.Path, path, true) == 0)
-					return res;
+                if (string.Compare(folder.Path, path, true) == 0)
+					return folder;
 			}
 			return null;
 		}

@@ -39,15 +39,15 @@ namespace ZALRELIN.Device.Android.Broken
         /// </summary>
         public ZALRELIN.Device.Android.Broken.Recovery.IScanMedia Add(ZALRELIN.Device.Android.Broken.Recovery.ScanMedia media)
         {
-            Photo res = new Photo(folder, PhotoType.Camera);
-            res.Id = media.Id;
-            res.FileName = media.FileName;
-            res.Path = System.IO.Path.Combine(folder.PhotoManager.Device.ScanSavePath, System.IO.Path.GetFileNameWithoutExtension(media.Id));
-            res.Size = media.Size;
-            res.IsDeleted = media.IsDeleted;
-            res.FileValid = media.FileValid;
-            base.Add(res);
-            return res;
+            Photo photo = new Photo(folder, PhotoType.Camera);
+            photo.Id = media.Id;
+            photo.FileName = media.FileName;
+            photo.Path = System.IO.Path.Combine(folder.PhotoManager.Device.ScanSavePath, System.IO.Path.GetFileNameWithoutExtension(media.Id));
+            photo.Size = media.Size;
+            photo.IsDeleted = media.IsDeleted;
+            photo.FileValid = media.FileValid;
+            base.Add(photo);
+            return photo;
         }
 		public IPhoto Add(string destFileName, MediaType mediaType, DateTime createTime, DateTime modifiedTime)
 		{

@@ -114,8 +114,7 @@ namespace ZALRELIN.Device.Android.Broken
 
 		public IAsyncTask Load(SyncCompletedHandler callback, object userState)
 		{
-			AsyncTask task;
-			task = new AsyncTask(OnLoadWork, null, callback, userState);
+			AsyncTask task = new AsyncTask(OnLoadWork, null, callback, userState);
 			task.Start();
 			return task;
 		}
@@ -144,8 +143,8 @@ namespace ZALRELIN.Device.Android.Broken
 		#region IMobilePrepareSaveSync Members
 
 		/// <summary>
-		/// Edit and Sort answer at once when the data is already loaded, and load otherwise. Any
-		/// other purpose throws ArgumentOutOfRangeException.
+		/// Edit and Sort answer at once when the data is already loaded, and load otherwise. Clear
+		/// goes to ClearAll, and any other purpose throws ArgumentOutOfRangeException.
 		/// </summary>
 		public IAsyncTask PrepareSave(PurposeOfPrepareSave purpose, SyncCompletedHandler completed, object userState)
 		{
@@ -296,10 +295,10 @@ namespace ZALRELIN.Device.Android.Broken
         public event DataItemCommitEventHandler ContentItemCommited = null;
         void OnContentItemCommited(DataItemCommitEventArgs e)
         {
-            DataItemCommitEventHandler commited = this.ContentItemCommited;
-            if (commited != null)
+            DataItemCommitEventHandler handler = this.ContentItemCommited;
+            if (handler != null)
             {
-                commited(this, e);
+                handler(this, e);
             }
         }
 		#endregion

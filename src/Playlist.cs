@@ -23,23 +23,23 @@ namespace ZALRELIN.Device.Android.Broken
 		PlaylistItems items;
 		Playlists parent;
 		
-		bool mBneedSave = false;
-		public Playlist(Playlists ower)
+		bool needSave = false;
+		public Playlist(Playlists owner)
 		{
-		    parent = ower;
+		    parent = owner;
 		    items = new PlaylistItems(this);
 		}
         /// <summary>
         /// Builds a playlist that has no id yet. It is marked as needing a save so the first Save
         /// accepts it.
         /// </summary>
-        public Playlist(Playlists ower, String name)
+        public Playlist(Playlists owner, String name)
         {
-            parent = ower;
+            parent = owner;
             items = new PlaylistItems(this);
             this.Record.id = null;
             this.Record.name = name;
-            mBneedSave = true;
+            needSave = true;
         }
 		
 		/// <summary>
@@ -129,8 +129,8 @@ namespace ZALRELIN.Device.Android.Broken
         /// </summary>
         protected virtual bool OnSaveWork(AsyncTask task, object userState)
         {
-			if( mBneedSave ){
-				mBneedSave = false;
+			if( needSave ){
+				needSave = false;
 				AcceptChanges();
 			}
 			return true;
@@ -214,11 +214,11 @@ namespace ZALRELIN.Device.Android.Broken
             get { return false; }
         }
 
-        public bool IsNeedSave { get { return mBneedSave; } }
+        public bool IsNeedSave { get { return needSave; } }
 
         public void setNeedSave()
         {
-            mBneedSave = true;
+            needSave = true;
         }
         #endregion
     }
@@ -250,9 +250,9 @@ namespace ZALRELIN.Device.Android.Broken
 		/// </summary>
 		public IPlaylistItem FindById(object id)
 		{
-			foreach( PlaylistItem o in this ){
-				if( o.Id.Equals( id ) )
-					return o;
+			foreach( PlaylistItem item in this ){
+				if( item.Id.Equals( id ) )
+					return item;
 			}
 			return null;
 		}

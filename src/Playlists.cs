@@ -110,9 +110,9 @@ namespace ZALRELIN.Device.Android.Broken
 		/// </summary>
 		private bool OnBatchSave(AsyncTask task, object userState)
 		{
-			foreach (IPlaylist playlist in this)
+			foreach (Playlist playlist in this)
 			{
-				(playlist as Playlist).Save(null, null).Start().WaitDone();
+				playlist.Save(null, null).Start().WaitDone();
 			}
 			return true;
 		}

@@ -53,13 +53,12 @@ namespace ZALRELIN.Device.Android.Broken
                 using (FileStream photoStream = new FileStream(this.filePath, FileMode.Open))
                 {
                     var image = Image.FromStream(photoStream);
-                    Image.GetThumbnailImageAbort Callback = new Image.GetThumbnailImageAbort(ThumbnailCallback);
                     Image thumb = null;
                     try
                     {
                         // The requested resolution is used as is, so the thumbnail is stretched to
                         // exactly Width by Height and the aspect ratio is not kept.
-                        thumb = image.GetThumbnailImage(this.resolution.Width, this.resolution.Height, Callback, IntPtr.Zero);
+                        thumb = image.GetThumbnailImage(this.resolution.Width, this.resolution.Height, ThumbnailCallback, IntPtr.Zero);
                         using (Stream storageStream = this.storage.Create(FileOptions.SequentialScan))
                         {
                             thumb.Save(storageStream, System.Drawing.Imaging.ImageFormat.Jpeg);

@@ -138,7 +138,7 @@ namespace ZALRELIN.Device.Android.Broken {
             }
         }
 
-        #endregion IMedia
+        #endregion IVideo
 
         #region IPlayableMedia
         /// <summary>
@@ -146,21 +146,16 @@ namespace ZALRELIN.Device.Android.Broken {
         /// </summary>
         public Size Resolution {
             get {
-                long width = 0;
-                ulong height = 0;
-
-                return new Size((int)width, (int)height);
+                return new Size(0, 0);
             }
 
         }
 
         /// <summary>
-        /// Always 0, since the count starts at zero and is divided by 1000 (milliseconds to
-        /// seconds).
+        /// Always 0.
         /// </summary>
         public double Duration { get {
-                ulong durationMs = 0;
-                return (double)(durationMs) / 1000;
+                return 0;
             } }
 
         #endregion

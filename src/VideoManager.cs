@@ -33,14 +33,14 @@ namespace ZALRELIN.Device.Android.Broken
 		{
 			lock (folderList.SyncRoot)
 			{
-				IScanMedia v;
+				IScanMedia scanMedia;
 				lock (folderList.RecoveryFolder.Items.SyncRoot)
 				{
-					v = folderList.RecoveryFolder.Items.Add(media);
+					scanMedia = folderList.RecoveryFolder.Items.Add(media);
 				}
 				// The commit event is raised while the folder-list lock is still held.
-				OnContentItemCommited(new DataItemCommitEventArgs(v as Video, DataItemState.Commited));
-				return v;
+				OnContentItemCommited(new DataItemCommitEventArgs(scanMedia as Video, DataItemState.Commited));
+				return scanMedia;
 			}
 		}
 
@@ -97,8 +97,8 @@ namespace ZALRELIN.Device.Android.Broken
 			{
 				case PurposeOfPrepareSave.Backup:
 				case PurposeOfPrepareSave.UpdateSignalRes:
-					// Backup and update load first unless already synced; overwrite clears
-					// instead.
+					// Backup and update load first unless already synced; overwrite goes to
+					// ClearAll instead.
 					if (this.SyncState == SyncState.Synced)
 					{
 						return new DummyAsyncTask(true, completed, userState);
