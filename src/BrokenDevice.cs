@@ -56,7 +56,7 @@ namespace ZALRELIN.Device.Android.Broken
             });  
             deviceinfo = new DeviceInfo(connection.DeviceInfo);
             // The native DB recovery engine is uninitialised here and initialised again in
-            // GetScanDBTask before every scan, so each scan starts from a fresh engine state.
+            // GetScanDBTask before the first scan.
             InteropBroken.UnInitDBRecovery();
         }
 
@@ -352,7 +352,7 @@ namespace ZALRELIN.Device.Android.Broken
         {
             //开启临时目录权限测试
             //直接检测Data目录失效，因为C盘有可能是不可恢复的C盘还原硬盘或网络硬盘
-            bool rlt = true;
+            bool result = true;
             try
             {
                 // Path.Combine returns its second argument when that argument is rooted, so the
@@ -363,9 +363,9 @@ namespace ZALRELIN.Device.Android.Broken
             }
             catch
             {
-                rlt = false;
+                result = false;
             }
-            return rlt;
+            return result;
         }
 
         /// <summary>
@@ -547,7 +547,7 @@ namespace ZALRELIN.Device.Android.Broken
 
 
         /// <summary>
-        /// Each call re-initialises the native engine with the current config file before a task is
+        /// The native engine is initialised with the current config file before the first task is
         /// built. WhatsApp scans get their own task type; every other scan type shares ScanDBTask.
         /// </summary>
         internal AsyncTask GetScanDBTask(DBScanType scanType)

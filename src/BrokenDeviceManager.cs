@@ -42,12 +42,12 @@ namespace ZALRELIN.Device.Android.Broken
         }
 		static bool ExecuteRecoveryModeDevice(AsyncTask task)
 		{
-			bool ret = false;
-			string psn = string.Empty;
+			bool result = false;
+			string serial = string.Empty;
 			// A recovery-mode device is matched to an already known Android USB device by its
 			// serial number. When no connected device has that serial, the task fails with no
 			// result.
-			if (InteropBroken.RecoveryModeDeviceExists(out psn))
+			if (InteropBroken.RecoveryModeDeviceExists(out serial))
 			{
 				foreach (IMobileDevice mobileDevice in Management.DeviceManager.Devices)
 				{
@@ -57,17 +57,17 @@ namespace ZALRELIN.Device.Android.Broken
 				if (connection.DeviceInfo.OSPlatform == MobilePlatformID.Android && connection.DeviceInfo is IUSBDeviceBaseInfo)
 				{
 					IUSBDeviceBaseInfo deviceInfo = connection.DeviceInfo as IUSBDeviceBaseInfo;
-					if (deviceInfo.DeviceNode != null && deviceInfo.DeviceNode.SerialNumber == psn)
+					if (deviceInfo.DeviceNode != null && deviceInfo.DeviceNode.SerialNumber == serial)
 					{
 						task.Result = new BrokenDevice(connection);
-						ret = true;
+						result = true;
 						break;
 					}
 				}
 				}
 
 			}
-			return ret;
+			return result;
 		}
 		static bool ExecuteGetSupportDevices(AsyncTask task)
 		{
@@ -78,7 +78,7 @@ namespace ZALRELIN.Device.Android.Broken
 				// The list is replaced only when the native call returns at least one entry. An
 				// empty or null reply leaves the previous list, or null, in place.
 				supportDevices = new List<BrushDeviceInfo>();
-				for (int i = 0; i <= deviceInfos.Count - 1; i++)
+				for (int i = 0; i < deviceInfos.Count; i++)
 				{
 					AddDeviceInfo(deviceInfos[i]);
 				}

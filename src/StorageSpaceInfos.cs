@@ -31,7 +31,7 @@ namespace ZALRELIN.Device.Android.Broken
     /// <summary>
     /// Raises MountedChanged.
     /// </summary>
-    private void OnMousetedChanged()
+    private void OnMountedChanged()
     {
       EventHandler handler = this.MountedChanged;
       if (handler != null)

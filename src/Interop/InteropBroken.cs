@@ -76,8 +76,7 @@ namespace ZALRELIN.Device.Android.Broken.Interop
         /// </summary>
         internal static void CheckDBUpdate()
         {
-            UpdateConfigerDBTask updateConfigerDBTask = new UpdateConfigerDBTask(DownladConfigerDbFinished, null);
-            updateConfigerDBTask.Start();
+            new UpdateConfigerDBTask(DownladConfigerDbFinished, null).Start();
         }
 
         static void DownladConfigerDbFinished(object sender, SyncCompletedEventArgs e)
@@ -119,7 +118,7 @@ namespace ZALRELIN.Device.Android.Broken.Interop
                 deviceCount = WsAndroidRecoveryRescue.WSAR_GetSupportDevices(buff, len, ref count);
                 string str;
                 IntPtr wordPtr = buff;
-                for (int i = 0; i <= deviceCount - 1; i++)
+                for (int i = 0; i < deviceCount; i++)
                 {
                     str = Marshal.PtrToStringAnsi(wordPtr);
                     listDevices.Add(str);
@@ -594,13 +593,8 @@ namespace ZALRELIN.Device.Android.Broken.Interop
 
         internal static bool FetchFileById(string fileId)
         {
-            if ((IntPtr.Zero != rawRecoveryHandle) &&
-                (WsAndroidRecoveryRescue.WSARW_GetFileByFileID(rawRecoveryHandle, fileId) == 0))
-            {
-                return true;
-            }
-
-            return false;
+            return IntPtr.Zero != rawRecoveryHandle &&
+                WsAndroidRecoveryRescue.WSARW_GetFileByFileID(rawRecoveryHandle, fileId) == 0;
         }
         #endregion
 

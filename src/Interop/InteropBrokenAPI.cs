@@ -164,7 +164,7 @@ namespace ZALRELIN.Device.Android.Broken.Interop
         Callback_DeleteScan = 200,          // Database Delete File Reovery.
         Callback_FormatScan = 201,          // Database Format Recovery.(sdcard format, TWRP wipe data)
         Callback_DeepScan = 202             // Database Deep Scan.
-    };
+    }
 
     /// <summary>
     /// Bit flags: combine them with OR, for example Photo|Audio = 5.
