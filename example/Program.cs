@@ -1,5 +1,5 @@
-// The start: does the host program's part for every job against the phone that BROKEN_PHONE_DIR
-// names. Usage: BrokenPhoneExample OUTPUT_FOLDER MODEL
+// The start: does the host program's part for everything the module does, against the phone
+// that BROKEN_PHONE_DIR names. Usage: BrokenPhoneExample OUTPUT_FOLDER MODEL
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -27,13 +27,13 @@ static class Program
         // The host's setting: recovered files are kept in the output folder.
         File.WriteAllText(Path.Combine(BaseConfig.MyAppDataPath, "ScanSDCardPathInfo"), Path.Combine(output, "ScanSDCard"));
 
-        // 1. Supported devices.
+        // Supported devices.
         Run(BrokenDeviceManager.GetSupportDevicesTask(null, null));
         Console.WriteLine("Supported devices: " + BrokenDeviceManager.SupportDevices.Count);
         foreach (BrushDeviceInfo info in BrokenDeviceManager.SupportDevices)
             Console.WriteLine("  {0} {1} ({2}, {3}) tag {4}", info.Manufacturer, info.ProductName, info.Model, info.Carrier, info.DeviceTag);
 
-        // 2. Flash the phone as the device the user picked.
+        // Flash the phone as the device the user picked.
         BrushDeviceInfo picked = BrokenDeviceManager.SupportDevices.FirstOrDefault(d => d.Model == args[1]);
         if (picked == null)
         {
@@ -47,7 +47,7 @@ static class Program
             return 1;
         Console.WriteLine("  saved " + Path.Combine(Path.Combine(BaseConfig.MyAppDataPath, "FlashRootPackage"), "AndroidDeviceInfo.xml"));
 
-        // 3. Register the phone's USB device, as the host does, and find it in recovery mode.
+        // Register the phone's USB device, as the host does, and find it in recovery mode.
         USBDeviceConnection usb = new USBDeviceConnection(new USBDeviceBaseInfo(picked.DevicePSN));
         DeviceManager.Devices.Add(BrokenDeviceManager.MakeBrokenDevice(usb));
         IAsyncTask check = Run(BrokenDeviceManager.CheckRecoveryModeDeviceTask(null, null));
@@ -58,7 +58,7 @@ static class Program
             return 1;
         }
 
-        // 4. The device and its connection's services.
+        // The device and its connection's services.
         Console.WriteLine("Recovery-mode phone: serial {0}", device.DeviceInfo.SerialNumber);
         Console.WriteLine("  services: IMobileDevice {0}, IWhatsappManager {1}, IRecoveryManager {2}",
             device.Connection.GetService<IMobileDevice>() == device,
@@ -89,7 +89,7 @@ static class Program
         return ok ? path + " (" + new FileInfo(path).Length + " bytes)" : "failed";
     }
 
-    // 5. Contacts.
+    // Contacts.
     static void ShowContacts(IContactManager contacts)
     {
         Run(contacts.Load(null, null));
@@ -120,7 +120,7 @@ static class Program
         return name;
     }
 
-    // 6. Call log.
+    // Call log.
     static void ShowCalls(ICallManager calls)
     {
         Run(calls.CallLog.Load(null, null));
@@ -129,7 +129,7 @@ static class Program
             Console.WriteLine("  {0:yyyy-MM-dd HH:mm} {1} {2} {3}s", call.Time, call.CallType, call.Number, call.Duration.TotalSeconds);
     }
 
-    // 7 and 8. SMS/MMS and WhatsApp threads; the first attachment of each is saved.
+    // SMS/MMS and WhatsApp threads; the first attachment of each is saved.
     static void ShowMessages(string kind, IMsgThreadList threads, Func<int> count)
     {
         Run(threads.Load(null, null));
@@ -153,7 +153,7 @@ static class Program
             Console.WriteLine("  saved {0}: {1}", saved.FileName, Save(kind.Substring(0, 3) + "-" + saved.FileName, s => saved.Get(s, null, null)));
     }
 
-    // 9 to 12. SD card scan, recovered files, a thumbnail and a playlist.
+    // SD card scan, recovered files, a thumbnail and a playlist.
     static void ScanSDCard(IMobileDevice device)
     {
         int commits = 0;
