@@ -117,7 +117,7 @@ namespace ZALRELIN.Device.Android.Broken
 
         /// <summary>
         /// For sync and backup an already loaded manager finishes at once with a completed task.
-        /// ClearAll goes to ClearAll, and any other purpose throws.
+        /// The ClearAll purpose calls ClearAll, and any other purpose throws.
         /// </summary>
         public IAsyncTask PrepareSave(PurposeOfPrepareSave purpose, SyncCompletedHandler completed, object userState)
         {

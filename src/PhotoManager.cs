@@ -144,7 +144,7 @@ namespace ZALRELIN.Device.Android.Broken
 
 		/// <summary>
 		/// Edit and Sort answer at once when the data is already loaded, and load otherwise. Clear
-		/// goes to ClearAll, and any other purpose throws ArgumentOutOfRangeException.
+		/// calls ClearAll, and any other purpose throws ArgumentOutOfRangeException.
 		/// </summary>
 		public IAsyncTask PrepareSave(PurposeOfPrepareSave purpose, SyncCompletedHandler completed, object userState)
 		{

@@ -97,7 +97,7 @@ namespace ZALRELIN.Device.Android.Broken
 			{
 				case PurposeOfPrepareSave.Backup:
 				case PurposeOfPrepareSave.UpdateSignalRes:
-					// Backup and update load first unless already synced; overwrite goes to
+					// Backup and update load first unless already synced; overwrite calls
 					// ClearAll instead.
 					if (this.SyncState == SyncState.Synced)
 					{
