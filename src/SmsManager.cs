@@ -220,8 +220,7 @@ namespace ZALRELIN.Device.Android.Broken
             }
             if (result)
             {
-                AsyncTask scanTask = owner.Device.GetScanDBTask(Interop.DBScanType.SMS);
-                result = task.ExecuteTask(scanTask);
+                result = task.ExecuteTask(owner.Device.GetScanDBTask(Interop.DBScanType.SMS));
                 if (result)
                 {
                     try
